@@ -1,0 +1,11 @@
+using System.Activities;
+
+namespace UiPath.Terminal.Activities
+{
+    public abstract class BaseTerminalActivity : AsyncCodeActivity
+    {
+        protected BaseTerminalActivity()
+        {
+        }
+    }
+}

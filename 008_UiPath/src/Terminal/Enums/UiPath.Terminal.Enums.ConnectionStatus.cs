@@ -1,0 +1,10 @@
+namespace UiPath.Terminal.Enums
+{
+    public enum ConnectionStatus
+    {
+        Connecting,
+        Connected,
+        Disconnecting,
+        Disconnected
+    }
+}
