@@ -13,7 +13,6 @@ using UiPath.Terminal.Data;
 using UiPath.Terminal.Enums;
 using UiPath.Terminal.Events;
 using UiPath.Terminal.Helpers;
-using UiPath.Terminal.Model;
 using UiPath.Terminal.Service;
 
 namespace UiPath.Terminal
@@ -123,7 +122,7 @@ namespace UiPath.Terminal
 
                 // Set after the service is created but before Connect, so the mode travels with
                 // the connection data sent to the helper.
-                _connectionData.Mode = recordingMode ? ConnectionMode.Web : ConnectionMode.Rpa;
+                _connectionData.Mode = recordingMode ? ConnectionMode.Record : ConnectionMode.Play;
 
                 if (autoConnect)
                 {

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Text.RegularExpressions;
@@ -39,7 +40,8 @@ namespace UiPath.Terminal
         private TTermMgr _ttMgr;
         private TTSession _ttSession;
         private TTResult _res;
-        private TerminalView _view;
+        // Typed object and used only in ShowView/ReleaseView, so the class loads without WPF.
+        private object _view;
         private int _screenWidth;
         private int _screenHeight;
         private TerminalType _terminalType;
@@ -148,12 +150,7 @@ namespace UiPath.Terminal
 
                 if (connectionData.ShowTerminal && connectionData.Mode == ConnectionMode.Play)
                 {
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-                    {
-                        _view = new UiPath.Terminal.View.TerminalView(this, string.Format("{0}: {1}", Properties.UiPath_Terminal.ViewTitleConnection, connectionData.Host));
-                        _view.Show();
-                        _view.Activate();
-                    }));
+                    ShowView(connectionData);
                 }
                 //register events
                 _ttSession.ConnectStateEvent += new EventHandler<ConnectStateEventArgs>(Emulator_ConnectionChanged);
@@ -183,13 +180,7 @@ namespace UiPath.Terminal
             {
                 if (_view != null)
                 {
-                    //we are on another thread, cannot make ui references
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-                    {
-                        _view.Release();
-                        _view = null;
-                    }));
-
+                    ReleaseView();
                 }
                 if (_ttSession != null)
                 {
@@ -206,6 +197,29 @@ namespace UiPath.Terminal
             }
             RaiseConnectionChanged(status, resCode);
             return resCode;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ShowView(ConnectionData connectionData)
+        {
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                var view = new UiPath.Terminal.View.TerminalView(this, string.Format("{0}: {1}", Properties.UiPath_Terminal.ViewTitleConnection, connectionData.Host));
+                _view = view;
+                view.Show();
+                view.Activate();
+            }));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ReleaseView()
+        {
+            //we are on another thread, cannot make ui references
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                ((UiPath.Terminal.View.TerminalView)_view).Release();
+                _view = null;
+            }));
         }
 
         private string GetScreenText()
@@ -929,7 +943,6 @@ namespace UiPath.Terminal
 
                     TTermErrorHandling(_ttSession.PropSetValue("ScreenSize.Mode", sizeMode), "ScreenSize");
                     break;
-                case TerminalType.Unknown:
                 default:
                     //default to 3270 emulation
                     SetEmulationMode("ibm3270");

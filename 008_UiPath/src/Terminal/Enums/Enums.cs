@@ -1,3 +1,4 @@
+using UiPath.Terminal.Properties;
 using UiPath.Terminal.Localization;
 
 namespace UiPath.Terminal.Enums

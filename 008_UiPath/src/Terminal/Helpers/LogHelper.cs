@@ -10,13 +10,13 @@ namespace UiPath.Terminal.Helpers
       /// </summary>
       public static void CheckError(ReturnCode code, string message)
     {
-          if (code != ReturnCode.HLLAPI_OK)
+          if (code != ReturnCode.Success)
               Log.Instance.Error("{0} : {1}", message, code);
       }
 
       public static void CheckError(TerminalResultCode code, string message)
     {
-          if (code != TerminalResultCode.Ok)
+          if (code != TerminalResultCode.Success)
               Log.Instance.Error("{0} : {1}", message, code);
       }
   }

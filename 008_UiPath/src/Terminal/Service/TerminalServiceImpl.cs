@@ -745,7 +745,7 @@ namespace UiPath.Terminal.Service
 
             // options is dereferenced without a null check here, so every caller that reaches this
             // point must pass options.
-            if (WaitType.NoWait == options.WaitType)
+            if (WaitMode.NONE == options.WaitType)
             {
                 Log.Instance.Trace("TerminalServiceImpl.WaitScreenReady no need to wait");
                 return TerminalResultCode.Success;
@@ -775,7 +775,7 @@ namespace UiPath.Terminal.Service
                 return TerminalResultCode.NotConnected;
             }
 
-            if (WaitType.NoWait == options.WaitType)
+            if (WaitMode.NONE == options.WaitType)
             {
                 Log.Instance.Trace("TerminalServiceImpl.WaitKbEnabled no need to wait");
                 return TerminalResultCode.Success;

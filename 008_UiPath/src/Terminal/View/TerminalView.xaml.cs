@@ -4,8 +4,6 @@ using System.Linq;
 using Turbosoft;
 
 using UiPath.Terminal;
-using UiPath.Terminal.Activities;
-using UiPath.Terminal.Protocol;
 using UiPath.Terminal.Service;
 
 namespace UiPath.Terminal.View

@@ -169,7 +169,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
             // Any failure, including an exception, releases everything acquired so far, including
             // the owned thread and the library.
-            if (res.IsError())
+            if (TerminalResultCode.Success != res)
             {
                 Release();
             }
@@ -227,7 +227,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                         if (_ehllWrapper != null)
                         {
-                            ReturnCode code = _ehllWrapper.Connect(sessionName);
+                            ReturnCode code = (ReturnCode)_ehllWrapper.Connect(sessionName);
                             LogHelper.CheckError(code, "EhllBridge.Attach error");
 
                             // A busy or inhibited session is still attached, so these codes count
@@ -268,7 +268,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
             ReturnCode code;
 
             byte[] phdStatusBuf = null;
-            code = _ehllWrapper.QuerySessionStatus(out phdStatusBuf);
+            code = (ReturnCode)_ehllWrapper.QuerySessionStatus(out phdStatusBuf);
             LogHelper.CheckError(code, "EhllBridge.GetScreenSize error");
 
             if (ReturnCode.Success.Equals(code) && phdStatusBuf != null)
@@ -307,7 +307,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                         // NotConnected rather than an error.
                         if (_ehllWrapper != null)
                         {
-                            ReturnCode code = _ehllWrapper.Disconnect();
+                            ReturnCode code = (ReturnCode)_ehllWrapper.Disconnect();
                             LogHelper.CheckError(code, "EhllBridge.Detach error");
                             // Any nonzero return code counts as an error here.
                             res = ((int)code == 0) ? TerminalResultCode.Success : TerminalResultCode.Error;
@@ -375,7 +375,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
             // Extended attributes are switched on only for this read and switched back off right
             // after. Plain text reads need normal mode.
             EnableExtendedFieldAttributes(true);
-            ReturnCode code = _ehllWrapper.ReadScreenInformation(out screenInformation);
+            ReturnCode code = (ReturnCode)_ehllWrapper.ReadScreenInformation(out screenInformation);
             EnableExtendedFieldAttributes(false);
 
             Log.Instance.Trace("EhllBridge.InternalGetScreenColorsInformation - exit: {0}", code);
@@ -633,7 +633,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                     () =>
                     {
                         byte[] phdStatusBuf = null;
-                        ReturnCode code = _ehllWrapper.QuerySessionStatus(out phdStatusBuf);
+                        ReturnCode code = (ReturnCode)_ehllWrapper.QuerySessionStatus(out phdStatusBuf);
                         LogHelper.CheckError(code, "EhllBridge.GetTerminalType error");
 
                         if ((int)code == 0 && phdStatusBuf != null)
@@ -701,7 +701,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                 string fieldText = string.Empty;
 
-                code = _ehllWrapper.FindNextFieldPosition(pos, protectedFields, out fieldPosition);
+                code = (ReturnCode)_ehllWrapper.FindNextFieldPosition(pos, protectedFields, out fieldPosition);
 
                 // FindNextField from 1 to 1 causes infinite loop
                 // if the last field is in the first position, fix it
@@ -709,7 +709,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                 {
                     int init = fieldPosition;
 
-                    code = _ehllWrapper.FindPrevFieldPosition(fieldPosition, protectedFields, out fieldPosition);
+                    code = (ReturnCode)_ehllWrapper.FindPrevFieldPosition(fieldPosition, protectedFields, out fieldPosition);
 
                     if ((int)code != 0 || init < fieldPosition)
                     {
@@ -734,7 +734,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                 }
                 else
                 {
-                    code = _ehllWrapper.FindCurrentFieldLength(fieldPosition, out fieldLength);
+                    code = (ReturnCode)_ehllWrapper.FindCurrentFieldLength(fieldPosition, out fieldLength);
 
                     if (ReturnCode.ZeroLengthField == code) // if zero length field, exit
                     {
@@ -751,7 +751,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                         TerminalField field = new TerminalField();
                         field.Length = fieldLength;
 
-                        code = _ehllWrapper.ConvertPosition(fieldPosition, out row, out col);
+                        code = (ReturnCode)_ehllWrapper.ConvertPosition(fieldPosition, out row, out col);
                         LogHelper.CheckError(code, "EhllBridge.InternalGetFields ConvertPosition error");
 
                         if ((int)code == 0)
@@ -761,7 +761,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                         }
 
                         // 1. try to get field text through ehllapi
-                        code = _ehllWrapper.CopyFieldToString(fieldPosition, fieldLength, out fieldText);
+                        code = (ReturnCode)_ehllWrapper.CopyFieldToString(fieldPosition, fieldLength, out fieldText);
                         LogHelper.CheckError(code, "EhllBridge.InternalGetFields CopyFieldToString error");
 
                         // Inhibited means the keyboard is locked, but the copied text is still
@@ -785,7 +785,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                         // The end coordinates come from the field's last cell, which is start +
                         // length - 1.
-                        code = _ehllWrapper.ConvertPosition(fieldPosition + fieldLength - 1, out row, out col);
+                        code = (ReturnCode)_ehllWrapper.ConvertPosition(fieldPosition + fieldLength - 1, out row, out col);
                         LogHelper.CheckError(code, "EhllBridge.InternalGetFields ConvertPosition error");
 
                         if ((int)code == 0)
@@ -852,7 +852,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                     {
                         ReturnCode code;
 
-                        code = _ehllWrapper.StartHostNotification();
+                        code = (ReturnCode)_ehllWrapper.StartHostNotification();
                         Log.Instance.Trace("EhllBridge.StartNotification : {0}", code);
                         return ((int)code != 0) ? TerminalResultCode.EhllErrNotification : TerminalResultCode.Success;
                     }
@@ -880,7 +880,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                     {
                         ReturnCode code;
 
-                        code = _ehllWrapper.StopHostNotification();
+                        code = (ReturnCode)_ehllWrapper.StopHostNotification();
                         Log.Instance.Trace("EhllBridge.StopNotification : {0}", code);
                         return ((int)code != 0) ? TerminalResultCode.EhllErrNotification : TerminalResultCode.Success;
                     }
@@ -912,7 +912,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                     {
                         ReturnCode code;
 
-                        code = _ehllWrapper.QueryHostUpdate();
+                        code = (ReturnCode)_ehllWrapper.QueryHostUpdate();
                         // A disconnect also counts as an update, so the caller reacts to it the
                         // same way as to a host change.
                         if (ReturnCode.CommDisonnected == code
@@ -960,17 +960,17 @@ namespace UiPath.Terminal.Generic.EHLLApi
                         int position;
                         // The field is located from its stored start coordinates, so the length is
                         // re-read from the live screen rather than taken from the stored field.
-                        ReturnCode code = _ehllWrapper.ConvertPosition(field.RowStart, field.ColStart, out position);
+                        ReturnCode code = (ReturnCode)_ehllWrapper.ConvertPosition(field.RowStart, field.ColStart, out position);
                         LogHelper.CheckError(code, "EhllBridge.GetFieldText - ConvertPosition error");
 
                         if ((int)code == 0)
                         {
                             int fieldLen = 0;
-                            code = _ehllWrapper.FindCurrentFieldLength(position, out fieldLen);
+                            code = (ReturnCode)_ehllWrapper.FindCurrentFieldLength(position, out fieldLen);
                             LogHelper.CheckError(code, "EhllBridge.GetFieldText - FindCurrentFieldLength error");
                             if ((int)code == 0)
                             {
-                                code = _ehllWrapper.CopyFieldToString(position, fieldLen, out textTmp);
+                                code = (ReturnCode)_ehllWrapper.CopyFieldToString(position, fieldLen, out textTmp);
                                 LogHelper.CheckError(code, "EhllBridge.GetFieldText - CopyFieldToString error");
 
                                 // If the direct copy fails, the text is cut from a full screen
@@ -1032,11 +1032,11 @@ namespace UiPath.Terminal.Generic.EHLLApi
                             return TerminalResultCode.Success;
                         }
 
-                        ReturnCode code = _ehllWrapper.ConvertPosition(field.RowStart, field.ColStart, out position);
+                        ReturnCode code = (ReturnCode)_ehllWrapper.ConvertPosition(field.RowStart, field.ColStart, out position);
                         LogHelper.CheckError(code, "EhllBridge.SetFieldText - ConvertPosition error");
                         if ((int)code == 0)
                         {
-                            code = _ehllWrapper.CopyStringToField(position, text);
+                            code = (ReturnCode)_ehllWrapper.CopyStringToField(position, text);
                             LogHelper.CheckError(code, "EhllBridge.SetFieldText - CopyStringToField error");
                         }
 
@@ -1074,7 +1074,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                             return TerminalResultCode.Success;
                         }
 
-                        ReturnCode code = _ehllWrapper.SendStr(keys);
+                        ReturnCode code = (ReturnCode)_ehllWrapper.SendStr(keys);
                         LogHelper.CheckError(code, "EhllBridge.SendKeys error");
 
                         return ((int)code != 0) ? TerminalResultCode.Error : TerminalResultCode.Success;
@@ -1107,11 +1107,11 @@ namespace UiPath.Terminal.Generic.EHLLApi
                     {
                         int position;
 
-                        ReturnCode code = _ehllWrapper.ConvertPosition(row, column, out position);
+                        ReturnCode code = (ReturnCode)_ehllWrapper.ConvertPosition(row, column, out position);
                         LogHelper.CheckError(code, "EhllBridge.MoveCursor - ConvertPosition error");
                         if ((int)code != 0) { return TerminalResultCode.Error; }
 
-                        code = _ehllWrapper.SetCursorPos(position);
+                        code = (ReturnCode)_ehllWrapper.SetCursorPos(position);
                         LogHelper.CheckError(code, "EhllBridge.MoveCursor - SetCursorPos error");
                         if ((int)code != 0) { return TerminalResultCode.Error; }
 
@@ -1148,11 +1148,11 @@ namespace UiPath.Terminal.Generic.EHLLApi
                     {
                         int position;
 
-                        ReturnCode code = _ehllWrapper.GetCursorPos(out position);
+                        ReturnCode code = (ReturnCode)_ehllWrapper.GetCursorPos(out position);
                         LogHelper.CheckError(code, "EhllBridge.GetCursor - GetCursorPos error");
                         if ((int)code != 0) { return TerminalResultCode.Error; }
 
-                        code = _ehllWrapper.ConvertPosition(position, out rowTmp, out colTmp);
+                        code = (ReturnCode)_ehllWrapper.ConvertPosition(position, out rowTmp, out colTmp);
                         LogHelper.CheckError(code, "EhllBridge.GetCursor - ConvertPosition error");
                         if ((int)code != 0) { return TerminalResultCode.Error; }
 
@@ -1189,7 +1189,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                         int position;
 
                         // A successful cursor query is used as the liveness check for the session.
-                        ReturnCode code = _ehllWrapper.GetCursorPos(out position);
+                        ReturnCode code = (ReturnCode)_ehllWrapper.GetCursorPos(out position);
                         LogHelper.CheckError(code, "EhllBridge.Ping - GetCursorPos error");
 
                         return (code == ReturnCode.Success);
@@ -1218,7 +1218,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                     {
                         ReturnCode code;
 
-                        code = _ehllWrapper.StartCommunicationNotification();
+                        code = (ReturnCode)_ehllWrapper.StartCommunicationNotification();
                         LogHelper.CheckError(code, "EhllBridge.StartCommNotification error");
                         return ((int)code != 0) ? TerminalResultCode.EhllErrNotification : TerminalResultCode.Success;
                     }
@@ -1245,7 +1245,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                     {
                         ReturnCode code;
 
-                        code = _ehllWrapper.StopHostNotification();
+                        code = (ReturnCode)_ehllWrapper.StopHostNotification();
                         LogHelper.CheckError(code, "EhllBridge.StopCommNotification error");
                         return ((int)code != 0) ? TerminalResultCode.EhllErrNotification : TerminalResultCode.Success;
                     }
@@ -1277,7 +1277,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                     {
                         ReturnCode code;
 
-                        code = _ehllWrapper.QueryCommunicationEvent();
+                        code = (ReturnCode)_ehllWrapper.QueryCommunicationEvent();
 
                         // Connect and disconnect events both set updated. Any other nonzero code
                         // is an error, and zero means no event.
@@ -1346,7 +1346,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                     {
 
                         // Only Success counts as ready. Busy or inhibited states return false.
-                        ReturnCode code = _ehllWrapper.Wait();
+                        ReturnCode code = (ReturnCode)_ehllWrapper.Wait();
                         LogHelper.CheckError(code, "EhllBridge.IsReady Wait error");
 
                         return (code == ReturnCode.Success);
@@ -1420,7 +1420,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                 // The read covers the whole presentation space, starting at position 1, with a
                 // length of rows*columns taken from the current size.
-                ReturnCode code = _ehllWrapper.ReadScreen(1, screenSize.Rows * screenSize.Columns, out text);
+                ReturnCode code = (ReturnCode)_ehllWrapper.ReadScreen(1, screenSize.Rows * screenSize.Columns, out text);
                 LogHelper.CheckError(code, "EhllBridge.InternalGetScreenText error reading screen");
 
                 switch (code)

@@ -1,0 +1,68 @@
+// Plain stand-in for the workflow designer / robot host contracts that the project names.
+// It answers as when no designer or robot host is present: nothing resolves.
+using System;
+using System.Collections.Generic;
+
+namespace UiPath.Platform
+{
+    public class ServiceResolver
+    {
+        /// <summary>
+        /// Set by a workflow host; null when the code runs outside one.
+        /// </summary>
+        public static ServiceResolver Default { get; }
+
+        public T Resolve<T>() where T : class => null;
+    }
+}
+
+namespace UiPath.Activities.Contracts
+{
+    public interface IWorkflowRuntime
+    {
+    }
+}
+
+namespace UiPath.Shared.Contracts.Private
+{
+    public interface IRobotSettings
+    {
+        IEnumerable<string> ReferencedAssemblies { get; }
+    }
+
+    public interface IPrivateRuntime
+    {
+        IRobotSettings RobotSettings { get; }
+    }
+
+    public class PrivateRuntimeContract
+    {
+        private readonly object _runtime;
+        private string _feature;
+
+        public PrivateRuntimeContract(object runtime) => _runtime = runtime;
+
+        public PrivateRuntimeContract With(string feature)
+        {
+            _feature = feature;
+            return this;
+        }
+
+        /// <summary>
+        /// Runs the call on the host's private runtime; without a runtime that offers it, default.
+        /// </summary>
+        public T TryInvoke<T>(Func<PrivateRuntimeContract, T> call)
+        {
+            try
+            {
+                return _runtime is IPrivateRuntime ? call(this) : default;
+            }
+            catch (Exception)
+            {
+                return default;
+            }
+        }
+
+        public IPrivateRuntime UnSafe() => (IPrivateRuntime)_runtime;
+    }
+}
