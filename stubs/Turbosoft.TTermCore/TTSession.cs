@@ -139,7 +139,8 @@ namespace Turbosoft.TTermCore
         }
 
         /// <summary>
-        /// A VT host owns the cursor, so the move is sent to it as arrow keys and shown at once.
+        /// A VT host owns the cursor, so the move is sent to it as arrow keys; the call returns once
+        /// the host has moved it there, or after a second places it locally.
         /// </summary>
         public TTResult DispSetCursorPos(int row, int col)
         {
@@ -149,10 +150,15 @@ namespace Turbosoft.TTermCore
             {
                 keys.Insert(0, row > _screen.Row ? "\x1b[B" : "\x1b[A", Math.Abs(row - _screen.Row));
                 keys.Insert(0, col > _screen.Col ? "\x1b[C" : "\x1b[D", Math.Abs(col - _screen.Col));
-                _screen.Row = row;
-                _screen.Col = col;
             }
-            return Send(keys.ToString());
+            TTResult result = Send(keys.ToString());
+            if (result == TTResult.Ok && !SpinWait.SpinUntil(() => _screen.Row == row && _screen.Col == col, 1000))
+                lock (_screen)
+                {
+                    _screen.Row = row;
+                    _screen.Col = col;
+                }
+            return result;
         }
 
         public TTResult EmGetFieldAt(int row, int col, out EmFieldInfo field)
@@ -242,6 +248,9 @@ namespace Turbosoft.TTermCore
             var buffer = new byte[4096];
             bool first = true;
             int telnetState = 0;
+            // As with notifications posted to a message loop, the first ones wait (a little) for
+            // the caller, which subscribes once CommConnect has returned.
+            SpinWait.SpinUntil(() => ConnectStateEvent != null && ImageSizeChangedEvent != null, 2000);
             try
             {
                 int count;
