@@ -36,6 +36,7 @@ namespace VtHost
 
         private readonly TcpClient _client;
         private readonly NetworkStream _stream;
+        private readonly StringBuilder _output = new StringBuilder();
         private readonly StringBuilder[] _values = { new StringBuilder(), new StringBuilder() };
         private int _field, _row, _col;
         private bool _result;
@@ -53,6 +54,7 @@ namespace VtHost
                 // The host echoes and suppresses go-ahead, as a full-screen telnet host does.
                 _stream.Write(new byte[] { 255, 251, 1, 255, 251, 3 }, 0, 6);
                 ShowForm();
+                Flush();
                 var input = new List<byte>();
                 var buffer = new byte[1024];
                 int count;
@@ -61,6 +63,7 @@ namespace VtHost
                     for (int i = 0; i < count; i++)
                         input.Add(buffer[i]);
                     HandleInput(input);
+                    Flush();
                 }
             }
             catch (Exception)
@@ -187,9 +190,15 @@ namespace VtHost
             Write($"\x1b[{row};{col}H");
         }
 
-        private void Write(string text)
+        private void Write(string text) => _output.Append(text);
+
+        /// <summary>
+        /// A screen goes out in one piece, as a host sends it.
+        /// </summary>
+        private void Flush()
         {
-            var bytes = Encoding.ASCII.GetBytes(text);
+            var bytes = Encoding.ASCII.GetBytes(_output.ToString());
+            _output.Clear();
             _stream.Write(bytes, 0, bytes.Length);
         }
     }

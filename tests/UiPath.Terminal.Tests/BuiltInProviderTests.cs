@@ -30,7 +30,7 @@ namespace UiPath.Terminal.Tests
         public BuiltInProviderTests(VtHostFixture host)
         {
             _connection = Open(new ConnectionData { ProviderType = TerminalProviderType.UiPathNew, ConnectionType = ConnectionType.Address, TerminalType = TerminalType.TerminalVT, ConnectionProtocol = TTermCommunicationType.TELNET, Host = "127.0.0.1", Port = host.Port, ShowTerminal = false });
-            Assert.Equal(TerminalResultCode.Success, _connection.WaitText(null, "ORDER ENTRY", true, Options));
+            Assert.Equal(TerminalResultCode.Success, _connection.WaitText(null, "ENTER=Submit", true, Options));
         }
 
         internal static TerminalConnection Open(ConnectionData data, string user = null, SecureString password = null)

@@ -1,38 +1,43 @@
 using System;
+using System.Collections.Concurrent;
+using System.Reflection;
 using System.Threading;
-using System.Windows.Threading;
 using Timeout = System.Threading.Timeout;
 
 namespace UiPath.Terminal.Helpers
 {
     /// <summary>
-    /// Dedicated STA thread running a WPF dispatcher so that COM and UI work can be marshalled onto
-    /// it with Invoke.
+    /// Dedicated STA thread running a work loop so that COM work can be marshalled onto it with
+    /// Invoke. (A plain queue rather than the WPF dispatcher, whose cross-thread Invoke Mono lacks.)
     /// </summary>
     public class StaThread
     {
         private Thread WorkingStaThread;
         private const int WAIT_THREAD = 3000;
         private ManualResetEventSlim sync;
+        private BlockingCollection<Action> queue;
 
-        private StaThread(Thread t, ManualResetEventSlim syncObject)
+        private StaThread(Thread t, ManualResetEventSlim syncObject, BlockingCollection<Action> workQueue)
         {
             WorkingStaThread = t;
             sync = syncObject;
+            queue = workQueue;
         }
             
 
         public static StaThread Create()
         {
             var syncObject = new ManualResetEventSlim(false);
+            var workQueue = new BlockingCollection<Action>();
             var t = new Thread(() =>
             {
                 try
                 {
-                    // Queued before Dispatcher.Run, so the event is set only once the message loop
-                    // is actually pumping; Start waits on it.
-                    Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => syncObject.Set()));
-                    Dispatcher.Run();
+                    // Queued first, so the event is set only once the loop is actually taking
+                    // work; Start waits on it.
+                    workQueue.Add(() => syncObject.Set());
+                    foreach (var work in workQueue.GetConsumingEnumerable())
+                        work();
                 }
                 catch (Exception e)
                 {
@@ -43,14 +48,22 @@ namespace UiPath.Terminal.Helpers
             // SetApartmentState throws.
             t.SetApartmentState(ApartmentState.STA);
 
-            return new StaThread(t, syncObject);
+            return new StaThread(t, syncObject, workQueue);
         }
 
         public object Invoke(Delegate method)
         {
-            // Blocks until the delegate has run on the STA thread. If the thread has not started,
-            // FromThread returns null.
-            return Dispatcher.FromThread(WorkingStaThread).Invoke(method);
+            // Blocks until the delegate has run on the STA thread; its exception is rethrown here.
+            object result = null;
+            Exception error = null;
+            using (var done = new ManualResetEventSlim(false))
+            {
+                queue.Add(() => { try { result = method.DynamicInvoke(); } catch (TargetInvocationException e) { error = e.InnerException; } finally { done.Set(); } });
+                done.Wait();
+            }
+            if (error != null)
+                throw error;
+            return result;
         }
 
         public bool Start(int timeout = WAIT_THREAD)
@@ -78,7 +91,7 @@ namespace UiPath.Terminal.Helpers
         {
             // After shutdown the thread reference is cleared, so Invoke or Shutdown called again
             // would fail.
-            Dispatcher.FromThread(WorkingStaThread).InvokeShutdown();
+            queue.CompleteAdding();
             WorkingStaThread = null;
         }
     }

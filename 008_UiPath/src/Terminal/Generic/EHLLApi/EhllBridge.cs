@@ -1245,7 +1245,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                     {
                         ReturnCode code;
 
-                        code = (ReturnCode)_ehllWrapper.StopHostNotification();
+                        code = (ReturnCode)_ehllWrapper.StopCommunicationNotification();
                         LogHelper.CheckError(code, "EhllBridge.StopCommNotification error");
                         return ((int)code != 0) ? TerminalResultCode.EhllErrNotification : TerminalResultCode.Success;
                     }
