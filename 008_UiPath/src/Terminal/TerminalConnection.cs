@@ -206,6 +206,11 @@ namespace UiPath.Terminal
                         return true;
                     }
 
+                    // Mono shares no named mutex between processes; there the host's pipe shows it
+                    // serving.
+                    if (Type.GetType("Mono.Runtime") != null && File.Exists(Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + ServiceConfig.GetServiceHostEndpointName(hostProcessId))))
+                        return true;
+
                     Thread.Sleep(10);
                 }
                 while (timer.ElapsedMilliseconds < timeout);
