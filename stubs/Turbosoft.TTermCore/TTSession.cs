@@ -246,11 +246,12 @@ namespace Turbosoft.TTermCore
         void ReadLoop()
         {
             var buffer = new byte[4096];
-            bool first = true;
             int telnetState = 0;
             // As with notifications posted to a message loop, the first ones wait (a little) for
             // the caller, which subscribes once CommConnect has returned.
             SpinWait.SpinUntil(() => ConnectStateEvent != null && ImageSizeChangedEvent != null, 2000);
+            ConnectStateEvent?.Invoke(this, new ConnectStateEventArgs { state = CommConnectState.Connected });
+            ImageSizeChangedEvent?.Invoke(this, new ImageSizeChangedEventArgs { width = _screen.Cols, height = _screen.Rows });
             try
             {
                 int count;
@@ -286,12 +287,6 @@ namespace Turbosoft.TTermCore
                         row = _screen.Row;
                         col = _screen.Col;
                         _screen.Feed(new string(chars));
-                    }
-                    if (first)
-                    {
-                        first = false;
-                        ConnectStateEvent?.Invoke(this, new ConnectStateEventArgs { state = CommConnectState.Connected });
-                        ImageSizeChangedEvent?.Invoke(this, new ImageSizeChangedEventArgs { width = _screen.Cols, height = _screen.Rows });
                     }
                     HostScreenUpdateEvent?.Invoke(this, new HostScreenUpdateEventArgs());
                     if (row != _screen.Row || col != _screen.Col)

@@ -1,4 +1,5 @@
-// Plain stand-in for the workflow designer / robot host contracts that the project names.
+// Plain stand-in for the workflow designer / robot host contracts (and the telemetry client
+// contracts) that the project names.
 // It answers as when no designer or robot host is present: nothing resolves.
 using System;
 using System.Collections.Generic;
@@ -64,5 +65,34 @@ namespace UiPath.Shared.Contracts.Private
         }
 
         public IPrivateRuntime UnSafe() => (IPrivateRuntime)_runtime;
+    }
+}
+
+namespace TelemetryClient.Contracts
+{
+    public class BasicEvent
+    {
+        public BasicEvent(string name) => Name = name;
+
+        public string Name { get; }
+
+        public IDictionary<string, string> Properties { get; } = new Dictionary<string, string>();
+    }
+
+    public class BasicOperation : BasicEvent
+    {
+        public BasicOperation(string name) : base(name)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A tracked operation, ended by the one or the other call.
+    /// </summary>
+    public interface IOperation
+    {
+        void Complete();
+
+        void Fail(Exception exception);
     }
 }

@@ -35,6 +35,7 @@ namespace UiPath.Terminal.Tests
             var connection = BuiltInProviderTests.Open(_data, TestHosts.SshUser, new NetworkCredential("", TestHosts.SshPassword).SecurePassword);
             try
             {
+                Assert.Equal(TerminalResultCode.Success, connection.WaitText(null, "$", true, Options));
                 Assert.Equal(TerminalResultCode.Success, connection.SendKeys("echo $((6*7))", Options));
                 Assert.Equal(TerminalResultCode.Success, connection.SendControlKey(ControlKey.Transmit, Options));
 

@@ -41,7 +41,7 @@ namespace UiPath.Terminal.Activities
 
         protected virtual int DefaultTimeout { get { return Timeouts.Default; } }
 
-        protected WaitMode DefaultWait { get { return WaitMode.TryWait; } }
+        protected WaitMode DefaultWait { get { return WaitMode.READY; } }
 
         protected TerminalActivity()
         {
@@ -92,7 +92,7 @@ namespace UiPath.Terminal.Activities
         protected TerminalResultCode CheckTerminalConnection(TerminalConnection connection)
         {
             if (connection == null || !connection.Connected)
-                return TerminalResultCode.InvalidSession;
+                return TerminalResultCode.SessionNotFound;
             return TerminalResultCode.Success;
         }
 

@@ -308,7 +308,7 @@ namespace UiPath.Terminal.Activities
             if (ConnectionString?.Expression is Literal<string> connLiteral)
             {
                 var connData = ConnectionStringHelper.Deserialize(connLiteral?.Value);
-                if (connData.ProviderType == TerminalProviderType.Internal)
+                if (connData.ProviderType == TerminalProviderType.UiPath)
                 {
                     metadata.AddValidationError(Resources.InternalProviderDeprecated);
                 }

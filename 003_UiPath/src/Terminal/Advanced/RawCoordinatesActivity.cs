@@ -2,10 +2,10 @@ using System;
 using System.Activities;
 using UiPath.Terminal.Activities;
 using UiPath.Terminal.Data;
-using Properties = UiPath.Terminal.Activities.Properties;
 
 namespace UiPath.Terminal.Advanced
 {
+    using Properties = UiPath.Terminal.Activities.Properties;
     namespace Activities
     {
         /// <summary>

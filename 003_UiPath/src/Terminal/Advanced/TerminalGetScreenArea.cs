@@ -3,10 +3,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using UiPath.Terminal.Activities;
 using UiPath.Terminal.Data;
-using Properties = UiPath.Terminal.Activities.Properties;
 
 namespace UiPath.Terminal.Advanced
 {
+    using Properties = UiPath.Terminal.Activities.Properties;
     namespace Activities
     {
         /// <summary>

@@ -4,10 +4,10 @@ using System.Threading.Tasks;
 using UiPath.Terminal.Activities;
 using UiPath.Terminal.Data;
 using UiPath.Terminal.Enums;
-using Properties = UiPath.Terminal.Activities.Properties;
 
 namespace UiPath.Terminal.Advanced
 {
+    using Properties = UiPath.Terminal.Activities.Properties;
     namespace Activities
     {
         /// <summary>
