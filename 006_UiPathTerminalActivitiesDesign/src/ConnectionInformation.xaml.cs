@@ -61,12 +61,12 @@ namespace UiPath.Terminal.Activities.Design
 
         public bool ManualSelected
         {
-            get => ManualEnabled && ConnectionType.Manual == ConnectionData.ConnectionType;
+            get => ManualEnabled && ConnectionType.Address == ConnectionData.ConnectionType;
             set
             {
                 if (value)
                 {
-                    ConnectionData.ConnectionType = ConnectionType.Manual;
+                    ConnectionData.ConnectionType = ConnectionType.Address;
                     ConnectionTypeChanged();
                 }
             }
@@ -89,28 +89,28 @@ namespace UiPath.Terminal.Activities.Design
         /// GetCurrentProviderAttributes is dereferenced directly, so every provider shown must
         /// carry a TerminalInfoAttribute.
         /// </summary>
-        public bool ProfileEnabled => (GetCurrentProviderAttributes().AllowedType & TerminalInfoAttribute.ConnectionType.Profile) > 0;
+        public bool ProfileEnabled => (GetCurrentProviderAttributes().AllowedType & AllowedConnectionType.Profile) > 0;
 
-        public bool EnableSslTlsSupported => ConnectionData.ConnectionProtocol != Enums.TTermCommunicationType.SNA;
+        public bool EnableSslTlsSupported => true;
 
-        public bool ManualEnabled => (GetCurrentProviderAttributes().AllowedType & TerminalInfoAttribute.ConnectionType.Manual) > 0;
-        public bool LowLevelEnabled => (GetCurrentProviderAttributes().AllowedType & TerminalInfoAttribute.ConnectionType.LowLevel) > 0;
+        public bool ManualEnabled => (GetCurrentProviderAttributes().AllowedType & AllowedConnectionType.Host) > 0;
+        public bool LowLevelEnabled => (GetCurrentProviderAttributes().AllowedType & AllowedConnectionType.LowLevel) > 0;
 
         public bool AttachToExistingSessionSupported => GetCurrentProviderAttributes().AttachSupported;
 
-        public bool IsInternalProvider => ConnectionData.ProviderType == TerminalProviderType.Internal;
+        public bool IsInternalProvider => ConnectionData.ProviderType == TerminalProviderType.UiPathNew;
 
-        public bool IsLuNameSupported => ConnectionData.ConnectionProtocol == Enums.TTermCommunicationType.TN3270 &&
-                                         (ConnectionData.TerminalType == TerminalType.ibm3270 ||
-                                          ConnectionData.TerminalType == TerminalType.ibm5250);
+        public bool IsLuNameSupported => ConnectionData.ConnectionProtocol == Enums.TTermCommunicationType.TELNET &&
+                                         (ConnectionData.TerminalType == TerminalType.Terminal3270 ||
+                                          ConnectionData.TerminalType == TerminalType.Terminal5250);
 
         public bool IsTerminalModeSupported
         {
-            get => ConnectionData.TerminalType == TerminalType.ibm3270 ||
-                   ConnectionData.TerminalType == TerminalType.ibm5250 ||
-                   ConnectionData.TerminalType == TerminalType.hp || 
-                   ConnectionData.TerminalType == TerminalType.wyse ||
-                   ConnectionData.TerminalType == TerminalType.vt;
+            get => ConnectionData.TerminalType == TerminalType.Terminal3270 ||
+                   ConnectionData.TerminalType == TerminalType.Terminal5250 ||
+                   ConnectionData.TerminalType == TerminalType.TerminalHP || 
+                   ConnectionData.TerminalType == TerminalType.TerminalWYSE ||
+                   ConnectionData.TerminalType == TerminalType.TerminalVT;
         }
 
         public string IsTerminalMode3270Visible 
@@ -118,8 +118,8 @@ namespace UiPath.Terminal.Activities.Design
             get 
             { 
                 // Visible for every terminal type except ibm5250 and hp.
-                if (ConnectionData.TerminalType == TerminalType.ibm5250 ||
-                    ConnectionData.TerminalType == TerminalType.hp) 
+                if (ConnectionData.TerminalType == TerminalType.Terminal5250 ||
+                    ConnectionData.TerminalType == TerminalType.TerminalHP) 
                 {
                     return HIDDEN;
                 }
@@ -132,7 +132,7 @@ namespace UiPath.Terminal.Activities.Design
         { 
             get 
             { 
-                if (ConnectionData.TerminalType != TerminalType.ibm5250) 
+                if (ConnectionData.TerminalType != TerminalType.Terminal5250) 
                 {
                     return HIDDEN;
                 }
@@ -145,7 +145,7 @@ namespace UiPath.Terminal.Activities.Design
         { 
             get 
             { 
-                if (ConnectionData.TerminalType != TerminalType.hp) 
+                if (ConnectionData.TerminalType != TerminalType.TerminalHP) 
                 {
                     return HIDDEN;
                 }
@@ -158,7 +158,7 @@ namespace UiPath.Terminal.Activities.Design
         { 
             get 
             { 
-                if (ConnectionData.TerminalType != TerminalType.wyse) 
+                if (ConnectionData.TerminalType != TerminalType.TerminalWYSE) 
                 {
                     return HIDDEN;
                 }
@@ -171,7 +171,7 @@ namespace UiPath.Terminal.Activities.Design
         { 
             get 
             { 
-                if (ConnectionData.TerminalType != TerminalType.vt) 
+                if (ConnectionData.TerminalType != TerminalType.TerminalVT) 
                 {
                     return HIDDEN;
                 }
@@ -184,13 +184,13 @@ namespace UiPath.Terminal.Activities.Design
 
         public ConnectionInformation(string? connectionString = null)
         {
-            SupportedProviders = new List<TerminalProviderType> { TerminalProviderType.E3270, TerminalProviderType.RealTerm, TerminalProviderType.WTerm, TerminalProviderType.Internal };
+            SupportedProviders = new List<TerminalProviderType> { TerminalProviderType.Generic, TerminalProviderType.UiPathNew };
             ConnectionData = new ConnectionData();
-            Modes3270 = TerminalModes3270.Model32;
-            Modes5250 = TerminalModes5250.Model5x24;
-            ModesHP = TerminalModesHP.Default;
-            ModesWyse = TerminalModesWyse.Model60;
-            ModesVT = TTVtTermId.DEC_VT340_Model_3;
+            Modes3270 = TerminalModes3270.IBM_3270_3278_2;
+            Modes5250 = TerminalModes5250.IBM_5250_3477_FC;
+            ModesHP = TerminalModesHP.HP_2372A;
+            ModesWyse = TerminalModesWyse.WYSE_60_24_80;
+            ModesVT = TTVtTermId.VT340;
 
             if (!string.IsNullOrEmpty(connectionString))
             {
@@ -212,16 +212,16 @@ namespace UiPath.Terminal.Activities.Design
                     // InternalWpf is not in SupportedProviders, so it always arrives here through
                     // the NotSupportedException. It is switched to Internal with a warning instead
                     // of the generic error.
-                    if (ConnectionData.ProviderType == TerminalProviderType.InternalWpf)
+                    if (ConnectionData.ProviderType == TerminalProviderType.UiPath)
                     {
                         // Warn the user that the provider is deprecated
                         MessageBox.Show(UiPath_Terminal_Activities_Design.InternalProviderDeprecated, UiPath_Terminal_Activities_Design.WarnProvider, MessageBoxButton.OK, MessageBoxImage.Warning);
-                        ConnectionData.ProviderType = TerminalProviderType.Internal;
+                        ConnectionData.ProviderType = TerminalProviderType.UiPathNew;
                     }
                     else
                     {
                         MessageBox.Show(UiPath_Terminal_Activities_Design.InvalidConnectionStringException, UiPath_Terminal_Activities_Design.Error, MessageBoxButton.OK, MessageBoxImage.Error);
-                        ConnectionData.ProviderType = TerminalProviderType.Internal;
+                        ConnectionData.ProviderType = TerminalProviderType.UiPathNew;
                     }
                 }
             }
@@ -229,7 +229,7 @@ namespace UiPath.Terminal.Activities.Design
             {
                 // A new connection defaults to the Internal provider with a manual connection.
                 // PropertyChanged has no subscribers yet, so the setter only sets the type.
-                ConnectionData.ProviderType = TerminalProviderType.Internal;
+                ConnectionData.ProviderType = TerminalProviderType.UiPathNew;
                 ManualSelected = true;
                 ConnectionData.InternalEncoding = "IBM037"; // Default encoding
             }
@@ -238,19 +238,19 @@ namespace UiPath.Terminal.Activities.Design
             // terminal type. The mode properties of the other types keep the defaults set above.
             switch (ConnectionData.TerminalType)
             {
-                case TerminalType.ibm3270:
+                case TerminalType.Terminal3270:
                     Modes3270 = (TerminalModes3270)ConnectionData.TerminalModel;
                     break;
-                case TerminalType.ibm5250:
+                case TerminalType.Terminal5250:
                     Modes5250 = (TerminalModes5250)ConnectionData.TerminalModel;
                     break;
-                case TerminalType.hp:
+                case TerminalType.TerminalHP:
                     ModesHP = (TerminalModesHP)ConnectionData.TerminalModel;
                     break;
-                case TerminalType.wyse:
+                case TerminalType.TerminalWYSE:
                     ModesWyse = (TerminalModesWyse)ConnectionData.TerminalModel;
                     break;
-                case TerminalType.vt:
+                case TerminalType.TerminalVT:
                     ModesVT = (TTVtTermId)ConnectionData.TerminalModel;
                     break;
             }
@@ -389,7 +389,7 @@ namespace UiPath.Terminal.Activities.Design
             }
             // InternalEncoding applies only to the Internal provider, matching the encoding row,
             // which is visible only for it.
-            if (ConnectionData.ProviderType != TerminalProviderType.Internal)
+            if (ConnectionData.ProviderType != TerminalProviderType.UiPathNew)
             {
                 ConnectionData.InternalEncoding = null;
             }
@@ -437,19 +437,19 @@ namespace UiPath.Terminal.Activities.Design
             // If the current connection type is not allowed by the new provider, fall back to the
             // first allowed one in the order Profile, Manual, LowLevel. If none is allowed, the
             // type stays as it was.
-            if ((ConnectionType.Profile.Equals(ConnectionData.ConnectionType) && ((info.AllowedType & TerminalInfoAttribute.ConnectionType.Profile) == 0)) ||
-                (ConnectionType.Manual.Equals(ConnectionData.ConnectionType) && ((info.AllowedType & TerminalInfoAttribute.ConnectionType.Manual) == 0)) ||
-                (ConnectionType.LowLevel.Equals(ConnectionData.ConnectionType) && ((info.AllowedType & TerminalInfoAttribute.ConnectionType.LowLevel) == 0)))
+            if ((ConnectionType.Profile.Equals(ConnectionData.ConnectionType) && ((info.AllowedType & AllowedConnectionType.Profile) == 0)) ||
+                (ConnectionType.Address.Equals(ConnectionData.ConnectionType) && ((info.AllowedType & AllowedConnectionType.Host) == 0)) ||
+                (ConnectionType.LowLevel.Equals(ConnectionData.ConnectionType) && ((info.AllowedType & AllowedConnectionType.LowLevel) == 0)))
             {
-                if ((info.AllowedType & TerminalInfoAttribute.ConnectionType.Profile) > 0)
+                if ((info.AllowedType & AllowedConnectionType.Profile) > 0)
                 {
                     ConnectionData.ConnectionType = ConnectionType.Profile;
                 }
-                else if ((info.AllowedType & TerminalInfoAttribute.ConnectionType.Manual) > 0)
+                else if ((info.AllowedType & AllowedConnectionType.Host) > 0)
                 {
-                    ConnectionData.ConnectionType = ConnectionType.Manual;
+                    ConnectionData.ConnectionType = ConnectionType.Address;
                 }
-                else if ((info.AllowedType & TerminalInfoAttribute.ConnectionType.LowLevel) > 0)
+                else if ((info.AllowedType & AllowedConnectionType.LowLevel) > 0)
                 {
                     ConnectionData.ConnectionType = ConnectionType.LowLevel;
                 }
@@ -501,34 +501,34 @@ namespace UiPath.Terminal.Activities.Design
             // IBM types use IBM037, and all others use ASCII.
             switch (ConnectionData.TerminalType)
             {
-                case TerminalType.ibm3270:
+                case TerminalType.Terminal3270:
                     ConnectionData.InternalEncoding = "IBM037"; // default encoding
-                    ConnectionData.TerminalModel = (int)TerminalModes3270.Model32;
-                    Modes3270 = TerminalModes3270.Model32;
+                    ConnectionData.TerminalModel = (int)TerminalModes3270.IBM_3270_3278_2;
+                    Modes3270 = TerminalModes3270.IBM_3270_3278_2;
                     OnNotifyPropertyChanged(nameof(Modes3270));
                     break;
-                case TerminalType.ibm5250:
+                case TerminalType.Terminal5250:
                     ConnectionData.InternalEncoding = "IBM037"; // default encoding
-                    ConnectionData.TerminalModel = (int)TerminalModes5250.Model5x24;
-                    Modes5250 = TerminalModes5250.Model5x24;
+                    ConnectionData.TerminalModel = (int)TerminalModes5250.IBM_5250_3477_FC;
+                    Modes5250 = TerminalModes5250.IBM_5250_3477_FC;
                     OnNotifyPropertyChanged(nameof(Modes5250));
                     break;
-                case TerminalType.hp:
+                case TerminalType.TerminalHP:
                     ConnectionData.InternalEncoding = "ASCII";
-                    ConnectionData.TerminalModel = (int)TerminalModesHP.Default;
-                    ModesHP = TerminalModesHP.Default;
+                    ConnectionData.TerminalModel = (int)TerminalModesHP.HP_2372A;
+                    ModesHP = TerminalModesHP.HP_2372A;
                     OnNotifyPropertyChanged(nameof(ModesHP));
                     break;
-                case TerminalType.wyse:
+                case TerminalType.TerminalWYSE:
                     ConnectionData.InternalEncoding = "ASCII";
-                    ConnectionData.TerminalModel = (int)TerminalModesWyse.Model60;
-                    ModesWyse = TerminalModesWyse.Model60;
+                    ConnectionData.TerminalModel = (int)TerminalModesWyse.WYSE_60_24_80;
+                    ModesWyse = TerminalModesWyse.WYSE_60_24_80;
                     OnNotifyPropertyChanged(nameof(ModesWyse));
                     break;
-                case TerminalType.vt:
+                case TerminalType.TerminalVT:
                     ConnectionData.InternalEncoding = "ASCII";
-                    ConnectionData.TerminalModel = (int)TTVtTermId.DEC_VT340_Model_3;
-                    ModesVT = TTVtTermId.DEC_VT340_Model_3;
+                    ConnectionData.TerminalModel = (int)TTVtTermId.VT340;
+                    ModesVT = TTVtTermId.VT340;
                     OnNotifyPropertyChanged(nameof(ModesVT));
                     break;
                 default:
@@ -556,7 +556,7 @@ namespace UiPath.Terminal.Activities.Design
 
             // IBM037 is the same default the constructor gives a new Internal connection. Other
             // providers keep their encoding until RemoveUnusedProperties drops it.
-            if (ConnectionData.ProviderType == TerminalProviderType.Internal)
+            if (ConnectionData.ProviderType == TerminalProviderType.UiPathNew)
             {
                 ConnectionData.InternalEncoding = "IBM037"; // default encoding
             }
@@ -569,14 +569,6 @@ namespace UiPath.Terminal.Activities.Design
             // Same guard: the initial selection must not clear a stored EnableSSL or LuName.
             if (!IsLoaded) return;
 
-            // SNA supports neither SSL nor an LU name (see EnableSslTlsSupported and
-            // IsLuNameSupported), so both are cleared to keep the stored data consistent with the
-            // disabled controls.
-            if (ConnectionData.ConnectionProtocol == Enums.TTermCommunicationType.SNA)
-            {
-                ConnectionData.EnableSSL = false;
-                ConnectionData.LuName = null;
-            }
             OnNotifyPropertyChanged(nameof(EnableSslTlsSupported));
             OnNotifyPropertyChanged(nameof(ConnectionData));
             OnNotifyPropertyChanged(nameof(IsLuNameSupported));
@@ -595,23 +587,23 @@ namespace UiPath.Terminal.Activities.Design
             // back is the one already stored. Types not listed leave TerminalModel untouched.
             switch (ConnectionData.TerminalType)
             {
-                case TerminalType.ibm3270:
+                case TerminalType.Terminal3270:
                     ConnectionData.TerminalModel = (int)Modes3270;
                     break;
 
-                case TerminalType.ibm5250:
+                case TerminalType.Terminal5250:
                     ConnectionData.TerminalModel = (int)Modes5250;
                     break;
 
-                case TerminalType.hp:
+                case TerminalType.TerminalHP:
                     ConnectionData.TerminalModel = (int)ModesHP;
                     break;
 
-                case TerminalType.wyse:
+                case TerminalType.TerminalWYSE:
                     ConnectionData.TerminalModel = (int)ModesWyse;
                     break;
 
-                case TerminalType.vt:
+                case TerminalType.TerminalVT:
                     ConnectionData.TerminalModel = (int)ModesVT;
                     break;
             }
@@ -628,7 +620,7 @@ namespace UiPath.Terminal.Activities.Design
 
                 // Providers that do not allow Profile have no profile extension, even if the
                 // attribute sets one.
-                if ((res[0].AllowedType & TerminalInfoAttribute.ConnectionType.Profile) == 0)
+                if ((res[0].AllowedType & AllowedConnectionType.Profile) == 0)
                     return null;
 
                 return res[0].ProfileFileExtension;

@@ -90,7 +90,7 @@ namespace UiPath.Terminal.Activities.Design
                 // is shown by the catch below.
                 if (IsPropertySet("ExistingConnection"))
                 {
-                    throw new Data.ConnectionException(UiPath_Terminal_Activities_Design.ConnectionSetException, UiPath.Terminal.Enums.TerminalResultCode.BadArguments, UiPath.Terminal.Enums.ConnectionStatus.None);
+                    throw new Data.ConnectionException(UiPath_Terminal_Activities_Design.ConnectionSetException, UiPath.Terminal.Enums.TerminalResultCode.InvalidConnectionData, UiPath.Terminal.Enums.ConnectionStatus.Disconnected);
                 }
 
                 // GetValueForProperty passes null when ConnectionString is unset and throws when
@@ -121,7 +121,7 @@ namespace UiPath.Terminal.Activities.Design
                 // Recording is refused whenever an SSH user name is set, matching IsWizardEnabled.
                 if (IsPropertySet("SSHUserName"))
                 {
-                    throw new Data.ConnectionException(UiPath_Terminal_Activities_Design.ErrorSSHWizard, UiPath.Terminal.Enums.TerminalResultCode.BadArguments, UiPath.Terminal.Enums.ConnectionStatus.None);
+                    throw new Data.ConnectionException(UiPath_Terminal_Activities_Design.ErrorSSHWizard, UiPath.Terminal.Enums.TerminalResultCode.InvalidConnectionData, UiPath.Terminal.Enums.ConnectionStatus.Disconnected);
                 }
 
                 // Recorded steps are appended to Body.Handler.Activities; any missing link gives
@@ -130,16 +130,16 @@ namespace UiPath.Terminal.Activities.Design
 
                 if (scopeActivities == null)
                 {
-                    throw new Data.ConnectionException(UiPath_Terminal_Activities_Design.ErrorMissingScopeSequence, UiPath.Terminal.Enums.TerminalResultCode.BadArguments, UiPath.Terminal.Enums.ConnectionStatus.None);
+                    throw new Data.ConnectionException(UiPath_Terminal_Activities_Design.ErrorMissingScopeSequence, UiPath.Terminal.Enums.TerminalResultCode.InvalidConnectionData, UiPath.Terminal.Enums.ConnectionStatus.Disconnected);
                 }
 
                 // Opened only after every check passes, so validation failures never start a
                 // session.
                 terminalConnection = new TerminalConnection(connectionString, null, null);
 
-                if (!terminalConnection.Start())
+                if (!terminalConnection.Start(true, new Data.CommandOptions(Timeouts.Connect), true))
                 {
-                    throw new Data.ConnectionException(UiPath_Terminal_Activities_Design.ErrorInitiateTerminal, UiPath.Terminal.Enums.TerminalResultCode.BadArguments, UiPath.Terminal.Enums.ConnectionStatus.None);
+                    throw new Data.ConnectionException(UiPath_Terminal_Activities_Design.ErrorInitiateTerminal, UiPath.Terminal.Enums.TerminalResultCode.InvalidConnectionData, UiPath.Terminal.Enums.ConnectionStatus.Disconnected);
                 }
 
                 System.Collections.ObjectModel.Collection<BaseTerminalActivity> recordedActivities = null;
@@ -221,7 +221,7 @@ namespace UiPath.Terminal.Activities.Design
             {
                 if (inArgument.Expression is ITextExpression)
                 {
-                    throw new Data.ConnectionException(UiPath_Terminal_Activities_Design.SetupConnectionException, UiPath.Terminal.Enums.TerminalResultCode.BadArguments, UiPath.Terminal.Enums.ConnectionStatus.None);
+                    throw new Data.ConnectionException(UiPath_Terminal_Activities_Design.SetupConnectionException, UiPath.Terminal.Enums.TerminalResultCode.InvalidConnectionData, UiPath.Terminal.Enums.ConnectionStatus.Disconnected);
                 }
                 else
                 {

@@ -288,7 +288,7 @@ namespace UiPath.Terminal.Activities.Design
         /// </summary>
         protected bool CheckError(string message, TerminalResultCode errorCode)
         {
-            if (errorCode != TerminalResultCode.Ok)
+            if (errorCode != TerminalResultCode.Success)
             {
                 MessageBox.Show(string.Format(UiPath_Terminal_Activities_Design.ErrorWithCode, message, errorCode), UiPath_Terminal_Activities_Design.Error, MessageBoxButton.OK, MessageBoxImage.Error);
                 return true;
@@ -513,7 +513,7 @@ namespace UiPath.Terminal.Activities.Design
             Task.Run(() =>
             {
                 var activity = new TerminalGetField(criteria);
-                var rc = _connection.GetField(criteria, activity.GetOptions(), ref text);
+                var rc = _connection.GetField(criteria, activity.GetOptions(), out text);
                 if (CheckError(UiPath_Terminal_Activities_Design.ErrorGetField, rc))
                 {
                     return;
@@ -532,7 +532,7 @@ namespace UiPath.Terminal.Activities.Design
             Task.Run(() =>
             {
                 var activity = new TerminalGetText();
-                var rc = _connection.GetText(activity.GetOptions(), ref text);
+                var rc = _connection.GetText(activity.GetOptions(), out text);
                 if (CheckError(UiPath_Terminal_Activities_Design.ErrorGetScreenText, rc))
                 {
                     return;
@@ -622,7 +622,7 @@ namespace UiPath.Terminal.Activities.Design
             Task.Run(() =>
             {
                 var activity = new Advanced.Activities.TerminalGetFieldAtPosition(criteria);
-                var rc = _connection.GetField(criteria, activity.GetOptions(), ref text);
+                var rc = _connection.GetField(criteria, activity.GetOptions(), out text);
                 if (CheckError(UiPath_Terminal_Activities_Design.ErrorGetField, rc))
                 {
                     return;
@@ -710,7 +710,7 @@ namespace UiPath.Terminal.Activities.Design
             Task.Run(() =>
             {
                 var activity = new Advanced.Activities.TerminalGetTextAtPosition(criteria, length);
-                var rc = _connection.GetTextAtPosition(criteria, length, activity.GetOptions(), ref text);
+                var rc = _connection.GetTextAtPosition(criteria, length, activity.GetOptions(), out text);
                 if (CheckError(UiPath_Terminal_Activities_Design.ErrorGetField, rc))
                 {
                     return;
@@ -765,7 +765,7 @@ namespace UiPath.Terminal.Activities.Design
             Task.Run(() =>
             {
                 var activity = new Advanced.Activities.TerminalGetScreenArea(criteria);
-                var rc = _connection.GetScreenArea(criteria, activity.GetOptions(), ref text);
+                var rc = _connection.GetScreenArea(criteria, activity.GetOptions(), out text);
                 if (CheckError(UiPath_Terminal_Activities_Design.ErrorGetScreenArea, rc))
                 {
                     return;

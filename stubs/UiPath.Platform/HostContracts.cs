@@ -96,3 +96,21 @@ namespace TelemetryClient.Contracts
         void Fail(Exception exception);
     }
 }
+
+namespace UiPath.Activities.Contracts
+{
+    public class WorkflowDesignerInfo
+    {
+        public string CurrentTheme { get; set; }
+    }
+
+    /// <summary>
+    /// Filled by a workflow designer host; without one, Info is null.
+    /// </summary>
+    public class WorkflowDesignerContractRegistry
+    {
+        public static WorkflowDesignerContractRegistry Instance { get; } = new WorkflowDesignerContractRegistry();
+
+        public WorkflowDesignerInfo Info { get; set; }
+    }
+}
