@@ -17,6 +17,7 @@ namespace UiPath.Terminal.Tests
     /// The activities, run by a workflow inside a TerminalSession: the built-in provider against
     /// the terminal host replacement, the generic provider against the EHLLAPI stand-in.
     /// </summary>
+    [Collection(nameof(EhllapiProviderTests))]
     public class ActivityTests : IClassFixture<VtHostFixture>
     {
         private readonly string _vtConnection;
@@ -144,6 +145,18 @@ namespace UiPath.Terminal.Tests
             var error = Assert.ThrowsAny<Exception>(() => Run(new TerminalSession()));
 
             Assert.Equal("No valid terminal connection found in input.", error.Message);
+        }
+
+        [Fact]
+        public void Session_WithADisconnectedExistingConnection_Fails_AndAStepOutsideASessionFindsNone()
+        {
+            var idle = new TerminalConnection(_vtConnection);
+
+            var existing = Assert.ThrowsAny<Exception>(() => Run(new TerminalSession { ExistingConnection = idle }));
+            var outside = Assert.ThrowsAny<Exception>(() => Run(new TerminalGetText()));
+
+            Assert.StartsWith("Input Connection of type", existing.Message);
+            Assert.Equal("Terminal emulator reported an 'SessionNotFound' error", outside.Message);
         }
 
         [Fact]

@@ -94,9 +94,10 @@ namespace UiPath.Terminal.Tests
         }
 
         [Fact]
-        public void WaitText_TimesOutOnTextThatDoesNotCome()
+        public void WaitText_MatchesCaseAndWildcards_AndTimesOut()
         {
             Assert.Equal(TerminalResultCode.Success, _connection.WaitText(null, "order entry", false, Options));
+            Assert.Equal(TerminalResultCode.Success, _connection.WaitText(null, "ORD?R*Submit", true, Options));
             Assert.Equal(TerminalResultCode.Timeout, _connection.WaitText(null, "order entry", true, new CommandOptions(1000)));
         }
 

@@ -42,6 +42,19 @@ namespace UiPath.Terminal.Tests
         }
 
         [Fact]
+        public void Operations_BeforeStart_ReportServiceNotConnected()
+        {
+            var connection = new TerminalConnection(ConnectionStringHelper.Serialize(new ConnectionData()));
+            var options = new CommandOptions(1000);
+
+            Assert.False(connection.Connected);
+            Assert.Equal(TerminalResultCode.ServiceNotConnected, connection.GetText(options, out _));
+            Assert.Equal(TerminalResultCode.ServiceNotConnected, connection.SendKeys("x", options));
+            Assert.Null(connection.GetScreen(options));
+            Assert.ThrowsAny<Exception>(() => connection.Connect(options));
+        }
+
+        [Fact]
         public void TerminalInfo_DescriptionComesFromResources()
         {
             var info = (TerminalInfoAttribute)Attribute.GetCustomAttribute(typeof(TerminalProviderType).GetField(nameof(TerminalProviderType.Generic)), typeof(TerminalInfoAttribute));

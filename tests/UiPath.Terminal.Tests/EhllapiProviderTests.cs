@@ -8,7 +8,10 @@ namespace UiPath.Terminal.Tests
 {
     /// <summary>
     /// The generic EHLLAPI provider, in-process, over the EHLLAPI stand-in library and a screen file.
+    /// The library has one presentation space a process, so the classes that use it in-process run
+    /// one after the other.
     /// </summary>
+    [Collection(nameof(EhllapiProviderTests))]
     public class EhllapiProviderTests : IDisposable
     {
         internal static readonly CommandOptions Options = new CommandOptions(10000);
@@ -81,6 +84,7 @@ namespace UiPath.Terminal.Tests
             Assert.Equal(TerminalResultCode.Success, _connection.SendKeys("42", Options));
             Assert.Equal(TerminalResultCode.Success, _connection.SendControlKey(ControlKey.Tab, Options));
             Assert.Equal(TerminalResultCode.Success, _connection.SendKeys("LA", Options));
+            Assert.Equal(TerminalResultCode.InvalidControlKey, _connection.SendControlKey(ControlKey.Ctrl_A, Options));
 
             _connection.GetTextAtPosition(At(3, 12), 22, Options, out string text);
             Assert.Equal("42        Branch: LA  ", text);
