@@ -122,10 +122,6 @@ namespace System.Activities
         {
         }
 
-        protected virtual void CacheMetadata(CodeActivityMetadata metadata) => metadata.Inner.Reflect(this);
-
-        internal override void OnCacheMetadata(Metadata metadata) => CacheMetadata(new CodeActivityMetadata(metadata));
-
         /// <summary>
         /// The work runs elsewhere; its callback brings EndExecute back onto the workflow thread.
         /// </summary>
@@ -168,8 +164,6 @@ namespace System.Activities
         internal ActivityInstance Instance { get; }
 
         public WorkflowDataContext DataContext => new WorkflowDataContext(this);
-
-        public string ActivityInstanceId => Instance.Id;
 
         public T GetExtension<T>() where T : class => Instance.Runtime.Extensions.OfType<T>().FirstOrDefault();
     }
@@ -308,15 +302,6 @@ namespace System.Activities
         public void AddImplementationVariable(Variable variable) => Inner.ImplementationVariables.Add(variable);
 
         public void AddDefaultExtensionProvider<T>(Func<T> extensionProvider) where T : class => Inner.ExtensionProviders.Add(extensionProvider);
-    }
-
-    public struct CodeActivityMetadata
-    {
-        internal CodeActivityMetadata(Metadata inner) => Inner = inner;
-
-        internal Metadata Inner { get; }
-
-        public void AddValidationError(string validationErrorMessage) => Inner.Errors.Add(validationErrorMessage);
     }
 
     public class InvalidWorkflowException : Exception

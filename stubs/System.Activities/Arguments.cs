@@ -6,7 +6,7 @@ using System.Linq.Expressions;
 
 namespace System.Activities
 {
-    public enum ArgumentDirection { In, Out, InOut }
+    public enum ArgumentDirection { In, Out }
 
     public abstract class Location
     {
@@ -41,8 +41,6 @@ namespace System.Activities
         protected override string NameCore => Name;
         internal abstract Location CreateLocation(ActivityContext context);
         public override Location GetLocation(ActivityContext context) => context.Instance.FindLocation(this);
-        public object Get(ActivityContext context) => GetLocation(context).Value;
-        public void Set(ActivityContext context, object value) => GetLocation(context).Value = value;
     }
 
     public sealed class Variable<T> : Variable
@@ -53,9 +51,8 @@ namespace System.Activities
 
         public Variable(string name) => Name = name;
 
-        public Activity<T> Default { get; set; }
         protected override Type TypeCore => typeof(T);
-        internal override Location CreateLocation(ActivityContext context) => new Location<T> { Value = Default == null ? default : Default.Evaluate(context) };
+        internal override Location CreateLocation(ActivityContext context) => new Location<T>();
         public new T Get(ActivityContext context) => ((Location<T>)GetLocation(context)).Value;
         public void Set(ActivityContext context, T value) => ((Location<T>)GetLocation(context)).Value = value;
     }
@@ -87,7 +84,6 @@ namespace System.Activities
         public DelegateInArgument(string name) => Name = name;
 
         protected override Type TypeCore => typeof(T);
-        public T Get(ActivityContext context) => ((Location<T>)GetLocation(context)).Value;
     }
 
     public abstract class Argument
@@ -106,14 +102,6 @@ namespace System.Activities
         /// an Out argument writes.
         /// </summary>
         internal abstract Location CreateLocation(ActivityContext context);
-        public object Get(ActivityContext context) => context.Instance.ArgumentLocation(this, context).Value;
-        public void Set(ActivityContext context, object value) => context.Instance.ArgumentLocation(this, context).Value = value;
-
-        public static Argument Create(Type type, ArgumentDirection direction)
-        {
-            var generic = direction == ArgumentDirection.In ? typeof(InArgument<>) : direction == ArgumentDirection.Out ? typeof(OutArgument<>) : typeof(InOutArgument<>);
-            return (Argument)Activator.CreateInstance(generic.MakeGenericType(type));
-        }
     }
 
     public abstract class InArgument : Argument
@@ -126,8 +114,6 @@ namespace System.Activities
         public InArgument() => ArgumentType = typeof(T);
         public InArgument(T constValue) : this() => Expression = new Literal<T> { Value = constValue };
         public InArgument(Variable variable) : this() => Expression = new VariableValue<T>(variable);
-        public InArgument(DelegateArgument delegateArgument) : this() => Expression = new DelegateArgumentValue<T>(delegateArgument);
-        public InArgument(Activity<T> expression) : this() => Expression = expression;
         public InArgument(Expression<Func<ActivityContext, T>> expression) : this() => Expression = new LambdaValue<T>(expression);
 
         public new Activity<T> Expression { get; set; }
@@ -138,8 +124,6 @@ namespace System.Activities
 
         public static implicit operator InArgument<T>(T constValue) => new InArgument<T>(constValue);
         public static implicit operator InArgument<T>(Variable variable) => new InArgument<T>(variable);
-        public static implicit operator InArgument<T>(DelegateArgument delegateArgument) => new InArgument<T>(delegateArgument);
-        public static implicit operator InArgument<T>(Activity<T> expression) => new InArgument<T>(expression);
     }
 
     public abstract class OutArgument : Argument
@@ -151,31 +135,13 @@ namespace System.Activities
     {
         public OutArgument() => ArgumentType = typeof(T);
         public OutArgument(Variable variable) : this() => Expression = new VariableReference<T>(variable);
-        public OutArgument(Activity<Location<T>> expression) : this() => Expression = expression;
 
         public new Activity<Location<T>> Expression { get; set; }
         internal override ActivityWithResult ExpressionCore { get => Expression; set => Expression = (Activity<Location<T>>)value; }
         internal override Location CreateLocation(ActivityContext context) => Expression == null ? new Location<T>() : Expression.Evaluate(context);
-        public new T Get(ActivityContext context) => ((Location<T>)context.Instance.ArgumentLocation(this, context)).Value;
         public void Set(ActivityContext context, T value) => ((Location<T>)context.Instance.ArgumentLocation(this, context)).Value = value;
 
         public static implicit operator OutArgument<T>(Variable variable) => new OutArgument<T>(variable);
-        public static implicit operator OutArgument<T>(Activity<Location<T>> expression) => new OutArgument<T>(expression);
-    }
-
-    public abstract class InOutArgument : Argument
-    {
-        internal InOutArgument() => Direction = ArgumentDirection.InOut;
-    }
-
-    public sealed class InOutArgument<T> : InOutArgument
-    {
-        public InOutArgument() => ArgumentType = typeof(T);
-        public InOutArgument(Variable variable) : this() => Expression = new VariableReference<T>(variable);
-
-        public new Activity<Location<T>> Expression { get; set; }
-        internal override ActivityWithResult ExpressionCore { get => Expression; set => Expression = (Activity<Location<T>>)value; }
-        internal override Location CreateLocation(ActivityContext context) => Expression == null ? new Location<T>() : Expression.Evaluate(context);
     }
 
     [AttributeUsage(AttributeTargets.Property)]
@@ -188,12 +154,6 @@ namespace System.Activities.Expressions
 {
     public sealed class Literal<T> : CodeActivity<T>
     {
-        public Literal()
-        {
-        }
-
-        public Literal(T value) => Value = value;
-
         public T Value { get; set; }
         protected override T Execute(CodeActivityContext context) => Value;
         public override string ToString() => Value?.ToString() ?? "null";
@@ -203,7 +163,7 @@ namespace System.Activities.Expressions
     {
         public VariableValue(Variable variable) => Variable = variable;
         public Variable Variable { get; set; }
-        protected override T Execute(CodeActivityContext context) => (T)Variable.Get(context);
+        protected override T Execute(CodeActivityContext context) => (T)Variable.GetLocation(context).Value;
     }
 
     public sealed class VariableReference<T> : CodeActivity<Location<T>>
@@ -211,13 +171,6 @@ namespace System.Activities.Expressions
         public VariableReference(Variable variable) => Variable = variable;
         public Variable Variable { get; set; }
         protected override Location<T> Execute(CodeActivityContext context) => (Location<T>)Variable.GetLocation(context);
-    }
-
-    public sealed class DelegateArgumentValue<T> : CodeActivity<T>
-    {
-        public DelegateArgumentValue(DelegateArgument delegateArgument) => DelegateArgument = delegateArgument;
-        public DelegateArgument DelegateArgument { get; set; }
-        protected override T Execute(CodeActivityContext context) => (T)DelegateArgument.GetLocation(context).Value;
     }
 
     public sealed class LambdaValue<TResult> : CodeActivity<TResult>

@@ -27,7 +27,6 @@ namespace System.Activities
         public Activity Activity { get; }
         public string Id { get; }
         public ActivityInstanceState State { get; private set; }
-        public bool IsCompleted => IsClosed;
 
         internal Runtime Runtime { get; }
         internal ActivityInstance Parent { get; }
@@ -264,8 +263,6 @@ namespace System.Activities
         }
 
         public static IDictionary<string, object> Invoke(Activity workflow) => new WorkflowInvoker(workflow).Invoke();
-
-        public static IDictionary<string, object> Invoke(Activity workflow, TimeSpan timeout) => new WorkflowInvoker(workflow).Invoke(timeout);
     }
 }
 
