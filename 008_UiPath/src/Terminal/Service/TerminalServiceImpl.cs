@@ -127,27 +127,38 @@ namespace UiPath.Terminal.Service
 
         #region Private methods
 
+        /// <summary>
+        /// Sends one notification to the client on the thread pool, after those raised before it.
+        /// </summary>
+        private void Notify(Action notify)
+        {
+            lock (_notifyLock)
+            {
+                _notifications = _notifications.ContinueWith(_ => { try { notify(); } catch (Exception) { } }, TaskScheduler.Default);
+            }
+        }
+
         private void Callback_ConnectionChanged(
                                     ConnectionStatus status,
                                     TerminalResultCode error)
         {
             Log.Instance.Trace("TerminalServiceImpl ConnectionChanged to {0}", status);
             // The callback runs on a thread-pool task and its exceptions are swallowed, so a
-            // failing client cannot break the terminal event thread. It also means notifications
-            // may arrive out of order.
-            Task.Run(() => { try { _callback.ConnectionChanged(status, error); } catch (Exception ex) { } });
+            // failing client cannot break the terminal event thread; Notify keeps the order in
+            // which the notifications were raised.
+            Notify(() => _callback.ConnectionChanged(status, error));
         }
 
         private void Callback_FieldChanged(TerminalField field, CursorPosition cursor)
         {
             Log.Instance.Trace("TerminalServiceImpl FieldChanged");
-            Task.Run(() => { try { _callback.FieldChanged(field, cursor); } catch (Exception ex) { } });
+            Notify(() => _callback.FieldChanged(field, cursor));
         }
 
         private void Callback_CursorChanged(CursorPosition cursor)
         {
             Log.Instance.Trace("TerminalServiceImpl CursorChanged");
-            Task.Run(() => { try { _callback.CursorChanged(cursor); } catch (Exception ex) { } });
+            Notify(() => _callback.CursorChanged(cursor));
         }
 
         private void Callback_ScreenChanged(ScreenData screen)
@@ -171,13 +182,13 @@ namespace UiPath.Terminal.Service
             // The last error is kept so Connect can detect failures raised asynchronously during
             // connection.
             _errorStatus = error;
-            Task.Run(() => { try { _callback.ErrorRaised(error); } catch (Exception ex) { } });
+            Notify(() => _callback.ErrorRaised(error));
         }
 
         private void Callback_ControlKeyReceived(ControlKey key)
         {
             Log.Instance.Trace("TerminalServiceImpl ControlKeyReceived: {0}", key);
-            Task.Run(() => { try { _callback.ControlKeyPressed(key); } catch (Exception ex) { } });
+            Notify(() => _callback.ControlKeyPressed(key));
         }
 
         #endregion
@@ -1258,6 +1269,8 @@ namespace UiPath.Terminal.Service
         private ITerminalClient _terminalImpl;
         private ITerminalCallback _callback;
         private TerminalResultCode _errorStatus;
+        private readonly object _notifyLock = new object();
+        private Task _notifications = Task.CompletedTask;
 
         private static readonly char SPACE = ' ';
         public const bool PING = true;

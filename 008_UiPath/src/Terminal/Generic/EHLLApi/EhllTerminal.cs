@@ -51,7 +51,6 @@ namespace UiPath.Terminal.Generic.EHLLApi
         public TerminalResultCode Connect(ConnectionData connectionData)
         {
             Log.Instance.Trace("EhllTerminal.Connect");
-            ConnectionChanged?.Invoke(this, new ConnectionChangedEventArgs(ConnectionStatus.Connecting, TerminalResultCode.Success));
 
             _bridge = new EhllBridge(connectionData.EhllEnhanced);
             TerminalResultCode result = _bridge.Initialize(connectionData.EhllDll, connectionData.EhllFunction, connectionData.EhllEncoding);
@@ -68,7 +67,6 @@ namespace UiPath.Terminal.Generic.EHLLApi
             {
                 Log.Instance.Error("EhllTerminal.Connect error: {0}", result);
                 TerminalErrorRaised?.Invoke(this, new TerminalErrorEventArgs(result));
-                ConnectionChanged?.Invoke(this, new ConnectionChangedEventArgs(ConnectionStatus.Disconnected, result));
                 return result;
             }
 
@@ -77,7 +75,6 @@ namespace UiPath.Terminal.Generic.EHLLApi
             _connected = true;
             _pollThread = new Thread(Poll) { IsBackground = true };
             _pollThread.Start();
-            ConnectionChanged?.Invoke(this, new ConnectionChangedEventArgs(ConnectionStatus.Connected, TerminalResultCode.Success));
             return TerminalResultCode.Success;
         }
 
@@ -92,7 +89,6 @@ namespace UiPath.Terminal.Generic.EHLLApi
             _bridge.StopCommNotification();
             _bridge.StopNotification();
             _bridge.Release();
-            ConnectionChanged?.Invoke(this, new ConnectionChangedEventArgs(ConnectionStatus.Disconnected, TerminalResultCode.Success));
             return TerminalResultCode.Success;
         }
 
