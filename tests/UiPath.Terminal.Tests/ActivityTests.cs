@@ -117,7 +117,8 @@ namespace UiPath.Terminal.Tests
         {
             var connection = new Variable<TerminalConnection>();
             var text = new Variable<string>();
-            var first = new TerminalSession { ConnectionString = _vtConnection, OutputConnection = connection, DelayMS = 0 };
+            var first = Session(_vtConnection, new TerminalWaitScreenText { Text = "ENTER=Submit", DelayMS = 0 });
+            first.OutputConnection = connection;
             var second = new TerminalSession { ExistingConnection = connection, CloseConnection = false, DelayMS = 0 };
             ((Sequence)second.Body.Handler).Activities.Add(new TerminalGetTextAtPosition { Row = 1, Column = 30, Length = 11, Text = text, DelayMS = 0 });
             var workflow = new Sequence { Activities = { first, second, Print(text), new WriteLine { Text = new InArgument<string>(c => connection.Get(c).Connected.ToString()) } } };
