@@ -52,7 +52,8 @@ namespace UiPath.Terminal.Tests
             Assert.Equal("ORDER ENTRY", rows[0].Trim());
             Assert.StartsWith(" Name:", rows[2]);
             Assert.StartsWith("TAB=Next field", rows[23]);
-            Assert.Equal(new CursorPosition(3, 12).ToString(), _connection.GetScreen(Options).Cursor.ToString());
+            var cursor = _connection.GetScreen(Options).Cursor;
+            Assert.Equal((3, 12), (cursor.Row, cursor.Column));
         }
 
         [Fact]
@@ -65,6 +66,10 @@ namespace UiPath.Terminal.Tests
             Assert.Equal("Name:    " + Environment.NewLine + "Quantity:", area);
 
             Assert.Equal(TerminalResultCode.InvalidCoordinates, _connection.GetTextAtPosition(new TerminalField { RowStart = 25, ColStart = 1 }, 5, Options, out _));
+
+            Assert.Equal(TerminalResultCode.Success, _connection.GetTextAtPosition(new TerminalField { RowStart = 24, ColStart = 17 }, null, Options, out string rest));
+            Assert.Equal("ENTER=Submit".PadRight(64), rest);
+            Assert.Equal(TerminalResultCode.InvalidCoordinates, _connection.GetScreenArea(new TerminalField { RowStart = 24, ColStart = 1, RowEnd = 26, ColEnd = 5 }, Options, out _));
         }
 
         [Fact]
