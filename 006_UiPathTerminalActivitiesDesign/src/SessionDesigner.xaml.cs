@@ -137,7 +137,7 @@ namespace UiPath.Terminal.Activities.Design
                 // session.
                 terminalConnection = new TerminalConnection(connectionString, null, null);
 
-                if (!terminalConnection.Start(true, new Data.CommandOptions(Timeouts.Connect), true))
+                if (!terminalConnection.Start(false, new Data.CommandOptions(Timeouts.Connect), true))
                 {
                     throw new Data.ConnectionException(UiPath_Terminal_Activities_Design.ErrorInitiateTerminal, UiPath.Terminal.Enums.TerminalResultCode.InvalidConnectionData, UiPath.Terminal.Enums.ConnectionStatus.Disconnected);
                 }
