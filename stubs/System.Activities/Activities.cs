@@ -262,7 +262,7 @@ namespace System.Activities
 
         /// <summary>
         /// The public properties of the activity: an argument left null is given an empty one, so
-        /// that it reads as its type's default.
+        /// that it reads as its type's default; a required one left without a value is an error.
         /// </summary>
         public void Reflect(Activity activity)
         {
@@ -278,6 +278,8 @@ namespace System.Activities
                         property.SetValue(activity, argument);
                     }
                     Arguments.Add(argument);
+                    if (argument.Expression == null && property.IsDefined(typeof(RequiredArgumentAttribute), true))
+                        Errors.Add($"Value for a required activity argument '{property.Name}' was not supplied.");
                 }
                 else if (typeof(Activity).IsAssignableFrom(type) && property.GetValue(activity) is Activity child)
                     Children.Add(child);

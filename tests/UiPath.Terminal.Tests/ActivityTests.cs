@@ -156,18 +156,20 @@ namespace UiPath.Terminal.Tests
             var existing = Assert.ThrowsAny<Exception>(() => Run(new TerminalSession { ExistingConnection = idle }));
             var outside = Assert.ThrowsAny<Exception>(() => Run(new TerminalGetText()));
 
-            Assert.StartsWith("Input Connection of type", existing.Message);
+            Assert.Equal("Input Connection of type 'TerminalConnection' has been disconnected", existing.Message);
             Assert.Equal("Terminal emulator reported an 'SessionNotFound' error", outside.Message);
         }
 
         [Fact]
-        public void Session_ForTheDeprecatedProvider_FailsValidation()
+        public void Session_ForTheDeprecatedProvider_AndAStepMissingARequiredArgument_FailValidation()
         {
             var session = new TerminalSession { ConnectionString = ConnectionStringHelper.Serialize(new ConnectionData { ProviderType = TerminalProviderType.UiPath }) };
 
             var error = Assert.Throws<InvalidWorkflowException>(() => Run(session));
+            var missing = Assert.Throws<InvalidWorkflowException>(() => Run(Session(_vtConnection, new TerminalWaitScreenText { DelayMS = 0 })));
 
             Assert.Contains("Using Internal Terminal Provider is no longer supported", error.Message);
+            Assert.Equal("Value for a required activity argument 'Text' was not supplied.", missing.Message);
         }
     }
 }

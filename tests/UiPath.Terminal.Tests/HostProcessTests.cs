@@ -27,6 +27,7 @@ namespace UiPath.Terminal.Tests
         {
             var connection = BuiltInProviderTests.Open(EhllapiProviderTests.Data(false));
             Assert.Equal(1, RunningHosts());
+            Assert.Equal(TerminalResultCode.AlreadyConnected, connection.Connect(Options));
 
             Assert.Equal(TerminalResultCode.Success, connection.GetText(Options, out string text));
             Assert.Contains("CUSTOMER INQUIRY", text);

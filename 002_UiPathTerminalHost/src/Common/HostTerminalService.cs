@@ -10,9 +10,9 @@ using UiPath.Terminal.Service;
 namespace UiPath.Terminal.Host.Common
 {
     /// <summary>
-    /// The host's ITerminalService: Connect chooses the provider, as the in-process proxy does,
-    /// with the calling client's callback; the other calls answer through that proxy, and before
-    /// Connect as it does without a provider.
+    /// The host's ITerminalService: the first Connect chooses the provider, as the in-process proxy
+    /// does, with the calling client's callback, and later ones reuse it; the other calls answer
+    /// through that proxy, and before Connect as it does without a provider.
     /// </summary>
     internal class HostTerminalService : ITerminalService
     {
@@ -24,7 +24,7 @@ namespace UiPath.Terminal.Host.Common
 
         public Task<TerminalResultCode> Connect(ConnectionData connectionData, CommandOptions options, Message message, CancellationToken cancellationToken = default)
         {
-            _proxy = new InprocessTerminalProxy(connectionData, message.GetCallback<ITerminalCallback>(ServiceConfig.WcfSendTimeout), null, null);
+            _proxy ??= new InprocessTerminalProxy(connectionData, message.GetCallback<ITerminalCallback>(ServiceConfig.WcfSendTimeout), null, null);
             return _proxy.Connect(connectionData, options, message, cancellationToken);
         }
 

@@ -36,6 +36,8 @@ namespace UiPath.Terminal
         private const string PROFILE_RELATIVE_PATH = "..\\..\\tools\\tterm\\profile";
 
         private string _screenCache = string.Empty;
+        // Each read-and-store of _screenCache holds it, so an older screen is never stored last.
+        private readonly object _screenCacheLock = new object();
 
         private TTermMgr _ttMgr;
         private TTSession _ttSession;
@@ -516,9 +518,12 @@ namespace UiPath.Terminal
             {
                 try
                 {
-                    string screenText = this.GetScreenText();
-                    if (screenText.Trim().Length == 0) return;
-                    this._screenCache = screenText;
+                    lock (_screenCacheLock)
+                    {
+                        string screenText = this.GetScreenText();
+                        if (screenText.Trim().Length == 0) return;
+                        this._screenCache = screenText;
+                    }
                     RaiseScreenChanged();
                 }
                 catch (Exception ex)
@@ -1030,10 +1035,13 @@ namespace UiPath.Terminal
         {
             //Raise a RaiseScreenChanged event when screen text is changed after sending keys.
             WaitKbEnabled(WAIT_KB);
-            var screenText = GetScreenText();
+            lock (_screenCacheLock)
+            {
+                var screenText = GetScreenText();
 
-            if (screenText.Equals(_screenCache)) return;
-            _screenCache = screenText;
+                if (screenText.Equals(_screenCache)) return;
+                _screenCache = screenText;
+            }
             RaiseScreenChanged();
         }
 

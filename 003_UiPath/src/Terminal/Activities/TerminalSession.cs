@@ -161,7 +161,7 @@ namespace UiPath.Terminal.Activities
                 // A reused connection must already be connected; it is never restarted here.
                 if (existingConnection != null && !existingConnection.Connected)
                 {
-                    throw new Exception(Resources.ExistingDisconnectedException);
+                    throw new Exception(string.Format(Resources.ExistingDisconnectedException, existingConnection.GetType().Name));
                 }
 
                 Task<TerminalConnection> task = Task.Run(() =>

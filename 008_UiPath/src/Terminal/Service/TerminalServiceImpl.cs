@@ -1211,11 +1211,10 @@ namespace UiPath.Terminal.Service
                                             + (terminalField.ColStart - 1);
                     if (startPosition < textLength)
                     {
-                        // Insert shifts the existing characters right rather than overwriting
-                        // them, so every inserted field makes the buffer longer than rows *
-                        // columns, and later fields land relative to the grown buffer. A start
-                        // past the original length is skipped.
-                        textWithPosition.Insert(startPosition, terminalField.Text);
+                        // The field text overwrites the cells it covers, cut at the end of the
+                        // screen, so the buffer stays rows * columns. A start past it is skipped.
+                        int length = Math.Min(terminalField.Text.Length, textLength - startPosition);
+                        textWithPosition.Remove(startPosition, length).Insert(startPosition, terminalField.Text.Substring(0, length));
                     }
                 }
             }
