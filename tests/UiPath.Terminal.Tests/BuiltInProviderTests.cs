@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Security;
 using UiPath.Terminal.Data;
@@ -104,6 +106,29 @@ namespace UiPath.Terminal.Tests
             Assert.Equal(TerminalResultCode.Success, _connection.WaitText(null, "order entry", false, Options));
             Assert.Equal(TerminalResultCode.Success, _connection.WaitText(null, "ORD?R*Submit", true, Options));
             Assert.Equal(TerminalResultCode.Timeout, _connection.WaitText(null, "order entry", true, new CommandOptions(1000)));
+        }
+
+        [Fact]
+        public void Connect_WhenTheHostComesUp_AndGetScreen_BeforeItsFirstScreen()
+        {
+            int port = TestHosts.FreePort();
+            var connection = new TerminalConnection(ConnectionStringHelper.Serialize(new ConnectionData { ProviderType = TerminalProviderType.UiPathNew, ConnectionType = ConnectionType.Address, TerminalType = TerminalType.TerminalVT, ConnectionProtocol = TTermCommunicationType.TELNET, Host = "127.0.0.1", Port = port, ShowTerminal = false }));
+            Assert.True(connection.Start(false, Options, false));
+            Assert.Equal(TerminalResultCode.InvalidConnectionData, connection.Connect(Options));
+
+            // A host that accepts the connection but has sent no screen yet.
+            var silentHost = new TcpListener(IPAddress.Loopback, port);
+            silentHost.Start();
+            try
+            {
+                Assert.Equal(TerminalResultCode.Success, connection.Connect(Options));
+                Assert.Null(connection.GetScreen(Options));
+            }
+            finally
+            {
+                connection.Shutdown();
+                silentHost.Stop();
+            }
         }
 
         [Fact]

@@ -12,14 +12,14 @@ namespace UiPath.Terminal.Tests
         [Fact]
         public void ConnectionString_RoundTrips()
         {
-            var data = new ConnectionData { ProviderType = TerminalProviderType.Generic, Host = "host\"a", Port = 2323, EhllDll = "lib.so", InProcessMode = true };
+            var data = new ConnectionData { ProviderType = TerminalProviderType.Generic, Host = "host\"a'b", Port = 2323, EhllDll = "lib.so", InProcessMode = true };
 
             var text = ConnectionStringHelper.Serialize(data);
             var back = ConnectionStringHelper.Deserialize(text);
 
             Assert.DoesNotContain("\"", text);
             Assert.Equal(TerminalProviderType.Generic, back.ProviderType);
-            Assert.Equal("host\"a", back.Host);
+            Assert.Equal("host\"a'b", back.Host);
             Assert.Equal(2323, back.Port);
             Assert.Equal("lib.so", back.EhllDll);
             Assert.True(back.InProcessMode);

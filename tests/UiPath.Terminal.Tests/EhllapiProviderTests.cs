@@ -125,10 +125,14 @@ namespace UiPath.Terminal.Tests
         {
             var data = Data(true);
             data.EhllDll = Path.Combine(TestHosts.BinFolder, "missing-ehllapi.so");
+            File.Delete(data.EhllDll);
             var connection = new TerminalConnection(Helpers.ConnectionStringHelper.Serialize(data));
             Assert.True(connection.Start(false, Options, false));
 
             Assert.Equal(TerminalResultCode.EhllDllNotFound, connection.Connect(Options));
+            // Once the library is there, the next Connect succeeds: the earlier error is not reported again.
+            File.Copy(Path.Combine(TestHosts.BinFolder, "libehllapi.so"), data.EhllDll);
+            Assert.Equal(TerminalResultCode.Success, connection.Connect(Options));
             connection.Shutdown();
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Net;
+using System.Net.Sockets;
 using System.Security;
 using UiPath.Terminal.Data;
 using UiPath.Terminal.Enums;
@@ -40,11 +41,32 @@ namespace UiPath.Terminal.Tests
                 Assert.Equal(TerminalResultCode.Success, connection.SendControlKey(ControlKey.Transmit, Options));
 
                 Assert.Equal(TerminalResultCode.Success, connection.WaitText(null, "42", true, Options));
+
+                // A negative timeout waits without limit, for output that comes later.
+                connection.SendKeys("sleep 1; echo $((6*8))", Options);
+                connection.SendControlKey(ControlKey.Transmit, Options);
+                Assert.Equal(TerminalResultCode.Success, connection.WaitText(null, "48", true, new CommandOptions(-1)));
             }
             finally
             {
                 connection.Shutdown();
             }
+        }
+
+        [Fact]
+        public void Connect_ToAHostThatDoesNotAnswer_TimesOutInTime()
+        {
+            var silentHost = new TcpListener(IPAddress.Loopback, 0);
+            silentHost.Start();
+            _data.Port = ((IPEndPoint)silentHost.LocalEndpoint).Port;
+            var connection = new TerminalConnection(ConnectionStringHelper.Serialize(_data), TestHosts.SshUser, new NetworkCredential("", TestHosts.SshPassword).SecurePassword);
+            Assert.True(connection.Start(false, Options, false));
+
+            var watch = Stopwatch.StartNew();
+            Assert.Equal(TerminalResultCode.Timeout, connection.Connect(new CommandOptions(1000)));
+            Assert.True(watch.ElapsedMilliseconds < 10000, watch.ElapsedMilliseconds + " ms");
+            connection.Shutdown();
+            silentHost.Stop();
         }
 
         [Fact]

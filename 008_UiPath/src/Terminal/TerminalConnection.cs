@@ -171,6 +171,7 @@ namespace UiPath.Terminal
             // process id.
             if (!WaitForHostService(timeToWait, brokerProcess.Id))
             {
+                if (!brokerProcess.HasExited) brokerProcess.Kill();
                 throw new Exception(string.Format(Properties.UiPath_Terminal.TeminalHostWaitException, timeToWait));
             }
 
@@ -294,24 +295,24 @@ namespace UiPath.Terminal
                     Log.Instance.Trace("TerminalConnection Connect: trying Connect in the 32bit Host process");
                     // Calls block on .Result; the 64-bit helper is tried only after the 32-bit
                     // attempt has returned a failure code.
-                    if (_hostServiceX86.Connect(_connectionData, options, new Message(), default).Result == TerminalResultCode.Success)
+                    if (_hostServiceX86?.Connect(_connectionData, options, new Message(), default).Result == TerminalResultCode.Success)
                     {
                         Log.Instance.Trace("TerminalConnection Connect: Connect success in the 32bit Host process");
                         _service = _hostServiceX86;
                         // The losing helper is shut down and its process ended, so only the helper
                         // that connected stays alive.
-                        _hostServiceX64.Shutdown(options, default);
+                        _hostServiceX64?.Shutdown(options, default);
                         EndX64Process();
 
                         return TerminalResultCode.Success;
                     }
 
                     Log.Instance.Trace("TerminalConnection Connect: Connect failed in the 32bit Host process. Trying the 64bit process");
-                    if (_hostServiceX64.Connect(_connectionData, options, new Message(), default).Result == TerminalResultCode.Success)
+                    if (_hostServiceX64?.Connect(_connectionData, options, new Message(), default).Result == TerminalResultCode.Success)
                     {
                         Log.Instance.Trace("TerminalConnection Connect: Connect success in the 64bit Host process");
                         _service = _hostServiceX64;
-                        _hostServiceX86.Shutdown(options, default);
+                        _hostServiceX86?.Shutdown(options, default);
                         EndX86Process();
 
                         return TerminalResultCode.Success;

@@ -88,11 +88,11 @@ namespace UiPath.Terminal
                 switch (connectionData.ConnectionProtocol)
                 {
                     case TTermCommunicationType.TELNET:
-                        TTermErrorHandling(_ttSession.SetCommsModule("telnet"), "SetCommsModule");
+                        TTermErrorHandling(_res = _ttSession.SetCommsModule("telnet"), "SetCommsModule");
                         TTermErrorHandling(_ttSession.PropSetValue("KeepAlive", KEEP_ALIVE_INTERVAL), "EnableKeepAlive");
                         break;
                     case TTermCommunicationType.SSH:
-                        TTermErrorHandling(_ttSession.SetCommsModule("ssh"), "SetCommsModule");
+                        TTermErrorHandling(_res = _ttSession.SetCommsModule("ssh"), "SetCommsModule");
                         TTermErrorHandling(_ttSession.PropSetValue("Comms.PasswordReqd", false), "PasswordReqd");
 
                         // check required parameters
@@ -106,7 +106,7 @@ namespace UiPath.Terminal
                         TTermErrorHandling(_ttSession.PropSetValue("KeepAliveTime", KEEP_ALIVE_INTERVAL), "EnableKeepAlive");
                         break;
                     case TTermCommunicationType.HPVT:
-                        TTermErrorHandling(_ttSession.SetCommsModule("hpvt"), "SetCommsModule");
+                        TTermErrorHandling(_res = _ttSession.SetCommsModule("hpvt"), "SetCommsModule");
                         break;
                 }
 
@@ -884,8 +884,8 @@ namespace UiPath.Terminal
                 else
                 {
                     //for other terminals like 3270, VT
-                    TTermErrorHandling(_ttSession.PropSetValue("Comms.AllowSSL3", true), "AllowSSL3");
-                    TTermErrorHandling(_ttSession.PropSetValue("Comms.AllowTLS1", true), "AllowTLS1");
+                    TTermErrorHandling(_ttSession.PropSetValue("Comms.AllowSSL3", false), "AllowSSL3");
+                    TTermErrorHandling(_ttSession.PropSetValue("Comms.AllowTLS1", false), "AllowTLS1");
                     TTermErrorHandling(_ttSession.PropSetValue("Comms.AllowTLS1_1", true), "AllowTLS1_1");
                     TTermErrorHandling(_ttSession.PropSetValue("Comms.AllowTLS1_2", true), "AllowTLS1_2");
                 }

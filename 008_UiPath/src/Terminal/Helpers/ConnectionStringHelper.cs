@@ -23,9 +23,9 @@ using UiPath.Terminal.Data;
               }
           }
           // Double quotes are swapped for single quotes so the string can sit inside a quoted
-          // value; Deserialize reverses this, so any single quote inside a data value comes back
-          // as a double quote.
-          string str2 = str1.Replace('"', '\'');
+          // value; Deserialize reverses this. A single quote inside a data value is written as
+          // the JSON escape \u0027 first, so it comes back as itself.
+          string str2 = str1.Replace("'", "\\u0027").Replace('"', '\'');
           return str2;
       }
 

@@ -22,8 +22,8 @@ namespace UiPath.Terminal.Helpers
         {
               if ((object) _enumType == (object) value)
             return;
-              // Nullable enums are accepted by checking their underlying type, but Enum.GetValues
-              // in ProvideValue still receives the nullable type as stored.
+              // Nullable enums are accepted by checking their underlying type, which ProvideValue
+              // and GetDescription then read the members of.
               if (!(Nullable.GetUnderlyingType(value) ?? value).IsEnum)
                   throw new ArgumentException(Properties.UiPath_Terminal.EnumTypeException);
               _enumType = value;
@@ -34,7 +34,7 @@ namespace UiPath.Terminal.Helpers
     {
           // Returns one member per enum value, with a Value and Description pair that can be bound
           // in XAML, for example as a combo box source.
-          return Enum.GetValues(EnumType).Cast<object>().Select(enumValue => new EnumerationMember
+          return Enum.GetValues(Nullable.GetUnderlyingType(EnumType) ?? EnumType).Cast<object>().Select(enumValue => new EnumerationMember
         {
               Value = enumValue,
               Description = GetDescription(enumValue)
@@ -45,7 +45,7 @@ namespace UiPath.Terminal.Helpers
     {
           // Only the field's own DescriptionAttribute, or a subclass such as
           // LocalizedDescriptionAttribute, is read; a value with no attribute shows its enum name.
-          return EnumType.GetField(enumValue.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() is DescriptionAttribute attr
+          return (Nullable.GetUnderlyingType(EnumType) ?? EnumType).GetField(enumValue.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault() is DescriptionAttribute attr
             ? attr.Description
             : enumValue.ToString();
       }

@@ -110,7 +110,7 @@ namespace UiPath.Terminal.Native
                 for (var i = s_loadedLibraries.Count - 1; i >= 0; i--)
                 {
                     var loadedLibrary = s_loadedLibraries[i];
-                    if (!NativeMethods.FreeLibraryAndExitThread(loadedLibrary)) s_loadedLibraries.Remove(loadedLibrary);
+                    if (!NativeMethods.FreeLibrary(loadedLibrary)) s_loadedLibraries.Remove(loadedLibrary);
                 }
         }
 

@@ -21,7 +21,7 @@ namespace UiPath.Terminal.Native
         /// <summary>
         /// Frees one reference to the library; false once it can be freed no more.
         /// </summary>
-        [DllImport("kernel32.dll", EntryPoint = "FreeLibrary")]
-        internal static extern bool FreeLibraryAndExitThread(IntPtr hModule);
+        [DllImport("kernel32.dll")]
+        internal static extern bool FreeLibrary(IntPtr hModule);
     }
 }

@@ -19,8 +19,7 @@ namespace UiPath.Terminal.Service
         #region Public methods
 
         /// <summary>
-        /// With this constructor _callback stays null. Every forwarded event then fails: the
-        /// guarded ones silently, and ScreenChanged with an exception.
+        /// With this constructor _callback stays null, and the events go nowhere.
         /// </summary>
         public TerminalServiceImpl(ITerminalClient terminalImpl)
         {
@@ -173,7 +172,7 @@ namespace UiPath.Terminal.Service
             ComputeMetadata(screen);
             // Unlike the other events, this call is synchronous and not guarded, so a client
             // exception propagates to the provider's event raiser.
-            _callback.ScreenChanged(screen);
+            _callback?.ScreenChanged(screen);
         }
 
         private void Callback_TerminalError(TerminalResultCode error)
@@ -220,6 +219,7 @@ namespace UiPath.Terminal.Service
 
             // A negative or missing timeout means wait forever.
             int timeout = options?.Timeout >= 0 ? options.Timeout : Timeout.Infinite;
+            _errorStatus = TerminalResultCode.Success;
 
             Log.Instance.Trace("TerminalServiceImpl.Connect initiating connection");
             Task<TerminalResultCode> connectRunningTask = Task<TerminalResultCode>.Factory.StartNew(() =>
@@ -238,17 +238,17 @@ namespace UiPath.Terminal.Service
                                         POLL_INTERVAL) ? result : TerminalResultCode.InternalTimeout;
                 }
 
-                // _errorStatus is set by the error callback and never cleared here, so once an
-                // error has been raised, every later Connect reports it.
+                // _errorStatus is set by the error callback and cleared when Connect starts, so
+                // only an error raised during this connection is reported.
                 return TerminalResultCode.Success == _errorStatus ? result : _errorStatus;
             });
 
             Log.Instance.Trace("TerminalServiceImpl.Connect waiting for task {0}", timeout);
             TerminalResultCode resultWait = WaitTaskTimeout(connectRunningTask, options);
             Log.Instance.Trace("TerminalServiceImpl.Connect wait for task returned: {0}", resultWait);
-            // Result is read even when WaitTaskTimeout gave up, so this line blocks until the
-            // connect task actually finishes, regardless of the timeout.
-            if (TerminalResultCode.Success == connectRunningTask.Result && _terminalImpl.Connected)
+            // resultWait is the task's result, or Timeout when WaitTaskTimeout gave up, so this
+            // line does not wait for the connect task beyond the timeout.
+            if (TerminalResultCode.Success == resultWait && _terminalImpl.Connected)
             {
                 Callback_ConnectionChanged(ConnectionStatus.Connected, TerminalResultCode.Success);
             }
@@ -304,10 +304,9 @@ namespace UiPath.Terminal.Service
             Task<ScreenData> getScreenTask = Task<ScreenData>.Factory.StartNew(() => {
                                                                     Log.Instance.Trace("TerminalServiceImpl.GetScreen enter");
                                                                     ScreenData screenData = _terminalImpl.GetScreen();
-                                                                    // screenData is dereferenced here before the null
-                                                                    // check below, so a null from the provider throws
-                                                                    // inside the task.
-                                                                    LogHelper.CheckError(screenData.Error, "BrokerService.GetScreen - GetScreen error");
+                                                                    // A null from the provider is logged as an error and
+                                                                    // returned as is.
+                                                                    LogHelper.CheckError(screenData?.Error ?? TerminalResultCode.Error, "BrokerService.GetScreen - GetScreen error");
                                                                     ComputeMetadata(screenData);
                                                                     Log.Instance.Trace("TerminalServiceImpl.GetScreen exit");
                                                                     if (screenData != null)
@@ -376,7 +375,7 @@ namespace UiPath.Terminal.Service
                             // call. After a successful write it is replaced with the text the
                             // provider could not insert, and that is what gets reported to the
                             // callback.
-                            field.Text = criteria.Text;
+                            field.Text = criteria?.Text;
 
                             string notInsertedText = string.Empty;
                             resultWait = _terminalImpl.SetField(field, text, out notInsertedText);
@@ -754,9 +753,8 @@ namespace UiPath.Terminal.Service
                 return TerminalResultCode.NotConnected;
             }
 
-            // options is dereferenced without a null check here, so every caller that reaches this
-            // point must pass options.
-            if (WaitMode.NONE == options.WaitType)
+            // Missing options wait for the screen without limit, as RunWithTimeout does.
+            if (WaitMode.NONE == options?.WaitType)
             {
                 Log.Instance.Trace("TerminalServiceImpl.WaitScreenReady no need to wait");
                 return TerminalResultCode.Success;
@@ -786,7 +784,7 @@ namespace UiPath.Terminal.Service
                 return TerminalResultCode.NotConnected;
             }
 
-            if (WaitMode.NONE == options.WaitType)
+            if (WaitMode.NONE == options?.WaitType)
             {
                 Log.Instance.Trace("TerminalServiceImpl.WaitKbEnabled no need to wait");
                 return TerminalResultCode.Success;
@@ -1077,8 +1075,7 @@ namespace UiPath.Terminal.Service
         }
 
         /// <summary>
-        /// A negative Timeout is passed through unchanged. The polling loop then runs only once,
-        /// while Task.Wait treats -1 as an infinite wait.
+        /// A negative Timeout, or missing options, polls without limit, as Task.Wait does with -1.
         /// </summary>
         private TerminalResultCode RunWithTimeout(Func<TerminalResultCode> action, CommandOptions options)
         {
@@ -1116,7 +1113,7 @@ namespace UiPath.Terminal.Service
 
                                         Thread.Sleep(POLL_INTERVAL);
                                         duration = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-                                    } while (timeout >= 0 && duration - start < timeout);
+                                    } while (timeout < 0 || duration - start < timeout);
 
                                     Log.Instance.Warn("BrokerService.RunWithTimeout timeout:{0}", timeout);
                                     return TerminalResultCode.Timeout;

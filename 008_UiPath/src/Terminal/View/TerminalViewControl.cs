@@ -112,7 +112,7 @@ namespace UiPath.Terminal.View
             {
                 return;
             }
-            _cursorPosition = cursorPosition;
+            _cursorPosition = new CursorPosition(cursorPosition.Row, cursorPosition.Column);
             if (_cursor != null)
             {
                 this._children.Remove(_cursor);
@@ -233,7 +233,7 @@ namespace UiPath.Terminal.View
                 {
                     for (var i = 0; i < rawRows.Length; i++)
                     {
-                        RefreshRow(i, rawRows[i].Substring(0, Math.Min(rawRows[i].Length, screen.Size.Columns)));
+                        RefreshRow(i, rawRows[i].Substring(0, Math.Min(rawRows[i].Length, Columns)));
                     }
                 }
                 else
@@ -241,10 +241,10 @@ namespace UiPath.Terminal.View
                     // Without line breaks, the text is read as Rows slices of Columns characters
                     // each. Text shorter than Rows*Columns makes Substring throw, and the catch
                     // below logs it.
-                    for (var i = 0; i < screen.Size.Rows; i++)
+                    for (var i = 0; i < Rows; i++)
                     {
                         // the text does not have line breaks, so the rows are on a continuous stream
-                        RefreshRow(i, screen.RawText.Substring(i * screen.Size.Columns, screen.Size.Columns));
+                        RefreshRow(i, screen.RawText.Substring(i * Columns, Columns));
                     }
                 }
             }
@@ -577,9 +577,9 @@ namespace UiPath.Terminal.View
         {
             if (clearPreviousHighlight)
             {
-                // Clearing sets Background to null on every run that has one, whichever background
-                // it was.
-                foreach (var element in Inlines.Where(x => x is PositionRun && ((PositionRun)x).Background != null))
+                // Clearing sets Background to null on every run that has the selection highlight;
+                // the runs' own field backgrounds stay.
+                foreach (var element in Inlines.Where(x => x is PositionRun && ((PositionRun)x).Background == selectionBrush))
                 {
                     Highlight(element, true);
                 }

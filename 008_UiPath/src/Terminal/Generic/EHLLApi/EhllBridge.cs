@@ -122,12 +122,14 @@ namespace UiPath.Terminal.Generic.EHLLApi
                         Log.Instance.Trace("GetLastWin32Error = '{0}'", Marshal.GetLastWin32Error().ToString());
                     }
 
-                    // A zero result means no directory could be read, so nothing is restored.
+                    // A zero result means no directory was set, so null restores the default
+                    // search order.
                     if (get_dir_res > 0)
                     {
                         // restore old dll dir
                         SetDllDirectory(oldDllFolder.ToString());
                     }
+                    else SetDllDirectory(null);
 
                     if (IntPtr.Zero == _ehllLibrary)
                     {
@@ -793,13 +795,13 @@ namespace UiPath.Terminal.Generic.EHLLApi
                             // An end row before the start row means the field runs past the last
                             // screen cell and continues at the top. The first part is cut at the
                             // bottom-right corner. For example, on 24x80 with a start at row 23,
-                            // column 11, the first part's length is (24-23+1)*80-11 = 149.
+                            // column 11, the first part's length is (24-23+1)*80-11+1 = 150.
                             if (row < field.RowStart)
                             {
                                 // field wraps around, split it
                                 field.RowEnd = _screenSize.Rows;
                                 field.ColEnd = _screenSize.Columns;
-                                field.Length = (_screenSize.Rows - field.RowStart + 1) * _screenSize.Columns - field.ColStart;
+                                field.Length = (_screenSize.Rows - field.RowStart + 1) * _screenSize.Columns - field.ColStart + 1;
                                 field.Text = fieldText.Substring(0, field.Length);
 
                                 // The second part is a copy of the first, so it keeps the
@@ -809,10 +811,10 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                                 field2.RowStart = 1;
                                 field2.ColStart = 1;
-                                field2.RowEnd = (fieldLength - field.Length) / _screenSize.Columns + 1;
-                                field2.ColEnd = (fieldLength - field.Length) % (_screenSize.Columns + 1);
+                                field2.RowEnd = (fieldLength - field.Length - 1) / _screenSize.Columns + 1;
+                                field2.ColEnd = (fieldLength - field.Length - 1) % _screenSize.Columns + 1;
                                 field2.Length = fieldLength - field.Length;
-                                field2.Text = fieldText.Substring(field.Length + 1);
+                                field2.Text = fieldText.Substring(field.Length);
 
                                 fields.Add(field2);
 
@@ -1378,7 +1380,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
             {
                 // The size is refreshed before each read, so the read length matches the current
                 // screen.
-                QueryScreenResolution();
+                StaWorkingThread.Invoke(() => QueryScreenResolution());
 
                 ScreenSize size = GetScreenSize();
 
