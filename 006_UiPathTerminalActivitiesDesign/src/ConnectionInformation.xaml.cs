@@ -117,9 +117,8 @@ namespace UiPath.Terminal.Activities.Design
         { 
             get 
             { 
-                // Visible for every terminal type except ibm5250 and hp.
-                if (ConnectionData.TerminalType == TerminalType.Terminal5250 ||
-                    ConnectionData.TerminalType == TerminalType.TerminalHP) 
+                // Visible for ibm3270 only, like the other mode selectors for their types.
+                if (ConnectionData.TerminalType != TerminalType.Terminal3270) 
                 {
                     return HIDDEN;
                 }

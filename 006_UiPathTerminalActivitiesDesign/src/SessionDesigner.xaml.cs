@@ -50,8 +50,10 @@ namespace UiPath.Terminal.Activities.Design
 
         private void SessionDesigner_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Stops model change notifications once the designer leaves the visual tree.
+            // Stops model change notifications once the designer leaves the visual tree; the next
+            // Loaded subscribes again.
             ModelItem.PropertyChanged -= ModelItem_PropertyChanged;
+            _isLoaded = false;
         }
 
         private void SessionDesigner_Loaded(object sender, RoutedEventArgs e)

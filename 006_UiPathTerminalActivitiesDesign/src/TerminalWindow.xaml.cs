@@ -440,7 +440,7 @@ namespace UiPath.Terminal.Activities.Design
 
         public void GetScreenArea_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = Connected && this.HasSelection;
+            e.CanExecute = Connected;
         }
 
         public void MoveCursorHere_CanExecute(object sender, CanExecuteRoutedEventArgs e)

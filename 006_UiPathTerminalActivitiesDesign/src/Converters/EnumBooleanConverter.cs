@@ -28,6 +28,10 @@ namespace UiPath.Terminal.Activities.Design.Converters
             if (parameterString == null)
                 return DependencyProperty.UnsetValue;
 
+            // An unchecked button writes nothing back; only the checked one sets the property.
+            if (false.Equals(value))
+                return Binding.DoNothing;
+
             // The parameter must name a member of the bound property's enum type.
             return Enum.Parse(targetType, parameterString);
         }
