@@ -185,12 +185,11 @@ namespace UiPath.Terminal.Activities
 
         protected void HandleError(TerminalResultCode error)
         {
-            // Every non-success code becomes a generic exception and is reported to telemetry
-            // before being thrown.
+            // Every non-success code becomes a generic exception; EndExecute reports it to
+            // telemetry.
             if (error != TerminalResultCode.Success)
             {
                 var ex = new Exception(String.Format(Resources.TerminalErrorException, error));
-                TelemetryOperation?.SendWithException(ex);
                 throw ex;
             }
         }

@@ -204,9 +204,9 @@ namespace UiPath.Terminal.Activities
                     catch (Exception ex)
                     {
                         // Shuts down the half-opened connection, unless it is kept alive, before
-                        // the error propagates.
-                        CloseTerminalConnection(false);
-                        TelemetryOperation?.SendWithException(ex.InnerException);
+                        // the error propagates; a failing shutdown is reported, not thrown.
+                        CloseTerminalConnection(true);
+                        TelemetryOperation?.SendWithException(ex.InnerException ?? ex);
                         throw;
                     }
 
