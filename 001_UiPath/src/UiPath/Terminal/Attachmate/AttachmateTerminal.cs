@@ -136,13 +136,15 @@ namespace UiPath.Terminal.Attachmate
         private void KeysSentHandler(object sender, UKeysSentEventArgs args)
         {
             // The field lookup runs off the event thread, so the cursor read inside it can already
-            // reflect keys sent later.
+            // reflect keys sent later. It uses the terminal of this event, which a Disconnect in
+            // between does not take away.
+            var terminal = terminalDelegate;
             Task.Run(() =>
             {
-                var field = terminalDelegate.GetField(args.Row, args.Column);
+                var field = terminal.GetField(args.Row, args.Column);
                 if (field != null)
                 {
-                    FieldChanged?.Invoke(this, new FieldChangedEventArgs(field, new CursorPosition(terminalDelegate.CursorRow, terminalDelegate.CursorColumn)));
+                    FieldChanged?.Invoke(this, new FieldChangedEventArgs(field, new CursorPosition(terminal.CursorRow, terminal.CursorColumn)));
                 }
             });
         }
@@ -181,17 +183,23 @@ namespace UiPath.Terminal.Attachmate
         {
             try
             {
-                // Disconnect returns NotConnected if there is no delegate, and in that case the
-                // application reference is left as it is.
+                // Disconnect returns NotConnected if there is neither a delegate nor an application;
+                // an application started without a supported control is still closed.
                 if (terminalDelegate != null)
                 {
                     if (!attachMode)
                     {
                         terminalDelegate.Disconnect();
                     }
+                    terminalDelegate.Connected -= ConnectedHandler;
+                    terminalDelegate.Disconnected -= DisconectedHandler;
+                    terminalDelegate.Closed -= ClosedHandler;
+                    terminalDelegate.CursorChanged -= CursorChangedHandler;
+                    terminalDelegate.ScreenChanged -= ScreenChangedHandler;
+                    terminalDelegate.KeysSent -= KeysSentHandler;
                     terminalDelegate = null;
                 }
-                else
+                else if (reflectionApp == null)
                 {
                     return TerminalResultCode.NotConnected;
                 }
@@ -294,6 +302,7 @@ namespace UiPath.Terminal.Attachmate
 
         TerminalResultCode LoadTypes(ConnectionData connectionData)
         {
+            attachMode = false;
             if (connectionData.AttachExisting == true)
             {
                 attachMode = true;

@@ -181,10 +181,6 @@ internal class IbmTerminalProxy : ITerminalProxy, ITerminalActions
     public void Disconnect()
     {
         reflectionTerminal.Disconnect();
-        // After this, every member that dereferences reflectionTerminal without a null check
-        // throws, including Host, Port, the cursor properties and the events. IsConnected and
-        // SessionFilePath still answer, because they test for null.
-        reflectionTerminal = null;
     }
 
     /// <inheritdoc />
@@ -384,15 +380,13 @@ internal class IbmTerminalProxy : ITerminalProxy, ITerminalActions
     }
 
     /// <summary>
-    /// Nulling the timer means a later StartTimer finds it missing, and the catch below swallows
-    /// the failure. Once disconnected or closed, polling stays off for the life of this proxy.
+    /// The timer is only stopped, so a later connect starts polling again.
     /// </summary>
     private void StopTimer(object? sender, EventArgs e)
     {
         try
         {
             poolingTimer?.Stop();
-            poolingTimer = null;
         }
         catch
         {

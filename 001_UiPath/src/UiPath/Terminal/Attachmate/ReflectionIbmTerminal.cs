@@ -129,8 +129,9 @@ namespace UiPath.Terminal.Attachmate
 
             try
             {
-                // The COM object is created again on every Connect, replacing any instance held
-                // from before.
+                // The COM object is created again on every Connect; a session and poll timer held
+                // from before are disconnected and released first.
+                Disconnect();
                 result = InitializeComObjects();
                 if (!TerminalResultCode.Success.Equals(result))
                 {
@@ -196,6 +197,7 @@ namespace UiPath.Terminal.Attachmate
             catch (Exception ex)
             {
                 Log.Instance.Error(@"Error connecting terminal: {0}", ex.ToString());
+                Disconnect();
                 result = TerminalResultCode.ErrorConnecting;
             }
 
@@ -796,6 +798,7 @@ namespace UiPath.Terminal.Attachmate
                 // The timer is stopped before the COM object is released. A tick already running
                 // then sees Connected as false once the field is null.
                 terminalPokeTimer.Stop();
+                terminalPokeTimer.Dispose();
                 terminalPokeTimer = null;
             }
 

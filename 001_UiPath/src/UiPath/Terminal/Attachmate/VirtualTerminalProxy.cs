@@ -132,8 +132,6 @@ namespace UiPath.Terminal.Attachmate
         public void Disconnect()
         {
             reflectionTerminal?.Disconnect();
-            // After this, IsConnected returns false because it checks for a null terminal.
-            reflectionTerminal = null;
         }
 
         /// <inheritdoc/>
@@ -363,8 +361,8 @@ namespace UiPath.Terminal.Attachmate
                 case ControlKey.ReverseTab: return ControlKeyCode.BTAB;
                 case ControlKey.ParsePrompt: return ControlKeyCode.TAB;
                 case ControlKey.FieldExit: return ControlKeyCode.END;
-                case ControlKey.NextField: return ControlKeyCode.UP;
-                case ControlKey.PreviousField: return ControlKeyCode.DN;
+                case ControlKey.NextField: return ControlKeyCode.DN;
+                case ControlKey.PreviousField: return ControlKeyCode.UP;
                 case ControlKey.ClearField: return ControlKeyCode.CTRL_BACKSLASH;
                 // Any key not listed throws, so a new ControlKey value needs a case here.
                 default:
@@ -374,8 +372,11 @@ namespace UiPath.Terminal.Attachmate
 
         public void Dispose()
         {
-            // Only the timer is released here. The terminal and its event subscriptions are left
-            // as they are.
+            // The timer is released and this proxy's handlers leave the terminal, which lives on.
+            reflectionTerminal.Disconnected -= StopTimer;
+            reflectionTerminal.Closed -= StopTimer;
+            reflectionTerminal.Connected -= StartTimer;
+            reflectionTerminal.Screen.KeysSent -= RaiseKeySent;
             poolingTimer?.Dispose();
             poolingTimer = null;
         }

@@ -136,8 +136,9 @@ namespace UiPath.Terminal.ReflectionUnix
             catch (Exception ex)
             {
                 // Full exception text is logged, but the caller gets InvalidOperation no matter
-                // which step failed.
+                // which step failed. A session already created is quit and released.
                 Log.Instance.Error("Error connecting terminal: {0}", ex.ToString());
+                Disconnect();
                 return TerminalResultCode.InvalidOperation;
             }
         }
