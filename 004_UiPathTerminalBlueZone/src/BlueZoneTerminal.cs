@@ -138,7 +138,8 @@ namespace UiPath.Terminal.BlueZone
             // The EHLL library is loaded from the folder where the emulator's COM DLL is already
             // loaded in this process. If that DLL is not loaded, the bare file name is left for
             // the normal DLL search.
-            foreach (ProcessModule module in Process.GetCurrentProcess().Modules)
+            using var currentProcess = Process.GetCurrentProcess();
+            foreach (ProcessModule module in currentProcess.Modules)
             {
                 if (module.ModuleName.Equals(COM__OBJECT_DLL, StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -269,7 +270,8 @@ namespace UiPath.Terminal.BlueZone
                     Log.Instance.Trace("BluezoneTerminal.Connect intializing polling");
                     // The polling timer is created only once EHLL is up, since every tick reads
                     // through _ehllBridgeHelper. Its interval reuses the 1000 ms default, not the
-                    // configured delay.
+                    // configured delay. A timer left by an earlier Connect is stopped first.
+                    _terminalPokeTimer?.Stop();
                     _terminalPokeTimer = new System.Timers.Timer(DEFAULT_CONNECTION_DELAY);
                     _terminalPokeTimer.Elapsed += _terminalPoke_Elapsed;
                     _terminalPokeTimer.AutoReset = true;
@@ -319,7 +321,7 @@ namespace UiPath.Terminal.BlueZone
                 ReleaseEhll();
 
                 // Without a COM object the result is TerminalHandleDoesNotExist. Exceptions are
-                // only logged, so the result keeps its prior value.
+                // logged and give Failure.
                 if (null != _terminal)
                 {
                     Log.Instance.Trace("BluezoneTerminal.Disconnect stopping session");
@@ -337,6 +339,7 @@ namespace UiPath.Terminal.BlueZone
             catch (Exception ex)
             {
                 Log.Instance.Error("Error disconnecting terminal: {0}", ex.ToString());
+                result = TerminalResultCode.Failure;
             }
 
             return result;
@@ -478,6 +481,7 @@ namespace UiPath.Terminal.BlueZone
             catch(Exception ex)
             {
                 Log.Instance.Error("SetField error: {0}", ex.Message);
+                result = TerminalResultCode.Failure;
             }
 
             Log.Instance.Trace("BluezoneTerminal.SetField - exit: {0}", result);
