@@ -137,7 +137,8 @@ namespace UiPath.Terminal.AttachmateExtra
                     {
                         // A read-only session gets no pushed updates here, so the screen is polled
                         // once a second. Elapsed runs on thread-pool threads, and a slow tick can
-                        // overlap the next one.
+                        // overlap the next one. The first tick raises ScreenChanged for the new session.
+                        afterConnect = true;
                         _terminalPokeTimer = new System.Timers.Timer(1000.0);
                         _terminalPokeTimer.Elapsed += _terminalPoke_Elapsed;
                         _terminalPokeTimer.AutoReset = true;
