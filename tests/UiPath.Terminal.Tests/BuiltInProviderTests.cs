@@ -31,9 +31,11 @@ namespace UiPath.Terminal.Tests
 
         public BuiltInProviderTests(VtHostFixture host)
         {
-            _connection = Open(new ConnectionData { ProviderType = TerminalProviderType.UiPathNew, ConnectionType = ConnectionType.Address, TerminalType = TerminalType.TerminalVT, ConnectionProtocol = TTermCommunicationType.TELNET, Host = "127.0.0.1", Port = host.Port, ShowTerminal = false });
+            _connection = Open(Data(host.Port));
             Assert.Equal(TerminalResultCode.Success, _connection.WaitText(null, "ENTER=Submit", true, Options));
         }
+
+        private static ConnectionData Data(int port) => new ConnectionData { ProviderType = TerminalProviderType.UiPathNew, ConnectionType = ConnectionType.Address, TerminalType = TerminalType.TerminalVT, ConnectionProtocol = TTermCommunicationType.TELNET, Host = "127.0.0.1", Port = port, ShowTerminal = false };
 
         internal static TerminalConnection Open(ConnectionData data, string user = null, SecureString password = null)
         {
@@ -112,7 +114,7 @@ namespace UiPath.Terminal.Tests
         public void Connect_WhenTheHostComesUp_AndGetScreen_BeforeItsFirstScreen()
         {
             int port = TestHosts.FreePort();
-            var connection = new TerminalConnection(ConnectionStringHelper.Serialize(new ConnectionData { ProviderType = TerminalProviderType.UiPathNew, ConnectionType = ConnectionType.Address, TerminalType = TerminalType.TerminalVT, ConnectionProtocol = TTermCommunicationType.TELNET, Host = "127.0.0.1", Port = port, ShowTerminal = false }));
+            var connection = new TerminalConnection(ConnectionStringHelper.Serialize(Data(port)));
             Assert.True(connection.Start(false, Options, false));
             Assert.Equal(TerminalResultCode.InvalidConnectionData, connection.Connect(Options));
 
