@@ -169,7 +169,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
           if (returnCode == RC_OK)
           {
               // On success the cursor position comes back in length.
-              position = (int)length;
+              position = length;
           }
 
           return returnCode;
@@ -216,7 +216,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
           CallEhllApi(out functionCode, data, out length, out returnCode);
           if (returnCode == RC_OK)
           {
-              position = (int)length;
+              position = length;
           }
 
           return returnCode;
@@ -234,7 +234,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
           CallEhllApi(out functionCode, data, out length, out returnCode);
           if (returnCode == RC_OK)
           {
-              position = (int)length;
+              position = length;
           }
 
           return returnCode;
@@ -266,7 +266,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
           CallEhllApi(out functionCode, data, out length, out returnCode);
           if (returnCode == RC_OK)
           {
-              position = (int)length;
+              position = length;
           }
 
           return returnCode;
@@ -284,7 +284,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
           CallEhllApi(out functionCode, data, out length, out returnCode);
           if (returnCode == RC_OK)
           {
-              fieldLength = (int)length;
+              fieldLength = length;
           }
 
           return returnCode;
@@ -345,8 +345,8 @@ namespace UiPath.Terminal.Generic.EHLLApi
               RC_INVALID_SESSION != returnCode && 
               RC_INVALID_CONVERSION_TYPE != returnCode)
           {
-              row = (int)length;
-              column = (int)returnCode;
+              row = length;
+              column = returnCode;
               return RC_OK;
           }
           return returnCode;
@@ -372,7 +372,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
               RC_INVALID_SESSION != returnCode && 
               RC_INVALID_CONVERSION_TYPE != returnCode)
           {
-              position = (int)returnCode;
+              position = returnCode;
               return RC_OK;
           }
           return returnCode;

@@ -48,26 +48,26 @@ namespace UiPath.Terminal.Generic.EHLLApi
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="enahancedMode"></param>
-        public EhllBridge(bool enahancedMode = true)
+        /// <param name="enhancedMode"></param>
+        public EhllBridge(bool enhancedMode = true)
         {
             // This instance owns the thread, so Initialize starts it and Release shuts it down.
             StaWorkingThread = StaThread.Create();
             InternalStaWorkingThread = true;
-            EnhancedMode = enahancedMode;
+            EnhancedMode = enhancedMode;
         }
 
         /// <summary>
         /// Constructor
         /// </summary>
         /// <param name="staThread"></param>
-        /// <param name="enahancedMode"></param>
-        public EhllBridge(StaThread staThread, bool enahancedMode = true)
+        /// <param name="enhancedMode"></param>
+        public EhllBridge(StaThread staThread, bool enhancedMode = true)
         {
             // The caller owns this thread, so Release never shuts it down.
             StaWorkingThread = staThread;
             InternalStaWorkingThread = false;
-            EnhancedMode = enahancedMode;
+            EnhancedMode = enhancedMode;
         }
 
         /// <summary>
@@ -92,13 +92,13 @@ namespace UiPath.Terminal.Generic.EHLLApi
                 if (InternalStaWorkingThread)
                 {
                     Log.Instance.Trace("EhllBridge.Initialize - starting STA thread");
-                    StaWorkingThread.Start(3000);
+                    StaWorkingThread.Start();
                 }
 
                 // The current DLL directory is saved so the loader search path is changed only
                 // while this library loads.
                 StringBuilder oldDllFolder = new StringBuilder(1024);
-                int get_dir_res = GetDllDirectory(1024, oldDllFolder);
+                int oldDllFolderLength = GetDllDirectory(1024, oldDllFolder);
                 string dllPath = Path.GetDirectoryName(ehllDll);
                 
                     
@@ -124,7 +124,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                     // A zero result means no directory was set, so null restores the default
                     // search order.
-                    if (get_dir_res > 0)
+                    if (oldDllFolderLength > 0)
                     {
                         // restore old dll dir
                         SetDllDirectory(oldDllFolder.ToString());
@@ -312,7 +312,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                             ReturnCode code = (ReturnCode)_ehllWrapper.Disconnect();
                             LogHelper.CheckError(code, "EhllBridge.Detach error");
                             // Any nonzero return code counts as an error here.
-                            res = ((int)code == 0) ? TerminalResultCode.Success : TerminalResultCode.Error;
+                            res = (code == ReturnCode.Success) ? TerminalResultCode.Success : TerminalResultCode.Error;
                         }
 
                         return res;
@@ -382,7 +382,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
             Log.Instance.Trace("EhllBridge.InternalGetScreenColorsInformation - exit: {0}", code);
 
-            return (int)code != 0
+            return code != ReturnCode.Success
                 ? TerminalResultCode.EhllErrReadScreen
                 : TerminalResultCode.Success;
         }
@@ -584,14 +584,14 @@ namespace UiPath.Terminal.Generic.EHLLApi
                             }
                         }
                        
-                        // Protected fields are collected first and unprotected fields second, both
+                        // Unprotected fields are collected first and protected fields second, both
                         // into the same list. The result reports the first pass if it failed,
                         // otherwise the second.
-                        TerminalResultCode resP = InternalGetFields(false, screenInformation, screenSize.Rows * screenSize.Columns, ref tmp, fullText);
-                        TerminalResultCode resU = InternalGetFields(true, screenInformation, screenSize.Rows * screenSize.Columns, ref tmp, fullText);
+                        TerminalResultCode resU = InternalGetFields(false, screenInformation, screenSize.Rows * screenSize.Columns, ref tmp, fullText);
+                        TerminalResultCode resP = InternalGetFields(true, screenInformation, screenSize.Rows * screenSize.Columns, ref tmp, fullText);
 
-                        Log.Instance.Trace("EhllBridge.GetFields : {0}, {1}", resP, resU);
-                        return resP != TerminalResultCode.Success ? resP : resU;
+                        Log.Instance.Trace("EhllBridge.GetFields : {0}, {1}", resU, resP);
+                        return resU != TerminalResultCode.Success ? resU : resP;
                     }
                 );
 
@@ -638,7 +638,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                         ReturnCode code = (ReturnCode)_ehllWrapper.QuerySessionStatus(out phdStatusBuf);
                         LogHelper.CheckError(code, "EhllBridge.GetTerminalType error");
 
-                        if ((int)code == 0 && phdStatusBuf != null)
+                        if (code == ReturnCode.Success && phdStatusBuf != null)
                         {
                             // The terminal type byte sits at a mode-dependent offset, using the
                             // same shift of three as the size bytes. Returning 0 on failure falls
@@ -713,7 +713,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                     code = (ReturnCode)_ehllWrapper.FindPrevFieldPosition(fieldPosition, protectedFields, out fieldPosition);
 
-                    if ((int)code != 0 || init < fieldPosition)
+                    if (code != ReturnCode.Success || init < fieldPosition)
                     {
                         fieldPosition = init;
                         code = ReturnCode.Success;
@@ -729,7 +729,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                 // Positions only grow while scanning. A result at or before the current position
                 // means the search wrapped around the screen, so the loop ends here instead of
                 // revisiting fields.
-                if ((int)code != 0 || fieldPosition <= pos)
+                if (code != ReturnCode.Success || fieldPosition <= pos)
                 {
                     // if there is a problem with EHLL api or no fields were found, exit
                     break;
@@ -748,7 +748,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                     
                     LogHelper.CheckError(code, "EhllBridge.InternalGetFields FindCurrentFieldLength error");
 
-                    if ((int)code == 0)
+                    if (code == ReturnCode.Success)
                     {
                         TerminalField field = new TerminalField();
                         field.Length = fieldLength;
@@ -756,7 +756,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                         code = (ReturnCode)_ehllWrapper.ConvertPosition(fieldPosition, out row, out col);
                         LogHelper.CheckError(code, "EhllBridge.InternalGetFields ConvertPosition error");
 
-                        if ((int)code == 0)
+                        if (code == ReturnCode.Success)
                         {
                             field.RowStart = row;
                             field.ColStart = col;
@@ -790,7 +790,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                         code = (ReturnCode)_ehllWrapper.ConvertPosition(fieldPosition + fieldLength - 1, out row, out col);
                         LogHelper.CheckError(code, "EhllBridge.InternalGetFields ConvertPosition error");
 
-                        if ((int)code == 0)
+                        if (code == ReturnCode.Success)
                         {
                             // An end row before the start row means the field runs past the last
                             // screen cell and continues at the top. The first part is cut at the
@@ -856,7 +856,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                         code = (ReturnCode)_ehllWrapper.StartHostNotification();
                         Log.Instance.Trace("EhllBridge.StartNotification : {0}", code);
-                        return ((int)code != 0) ? TerminalResultCode.EhllErrNotification : TerminalResultCode.Success;
+                        return (code != ReturnCode.Success) ? TerminalResultCode.EhllErrNotification : TerminalResultCode.Success;
                     }
                 );
             }
@@ -884,7 +884,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                         code = (ReturnCode)_ehllWrapper.StopHostNotification();
                         Log.Instance.Trace("EhllBridge.StopNotification : {0}", code);
-                        return ((int)code != 0) ? TerminalResultCode.EhllErrNotification : TerminalResultCode.Success;
+                        return (code != ReturnCode.Success) ? TerminalResultCode.EhllErrNotification : TerminalResultCode.Success;
                     }
                 );
 
@@ -924,7 +924,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                             code = ReturnCode.Success;
                         }
 
-                        return ((int)code != 0) ? TerminalResultCode.Error : TerminalResultCode.Success;
+                        return (code != ReturnCode.Success) ? TerminalResultCode.Error : TerminalResultCode.Success;
                     }
                 );
 
@@ -965,19 +965,19 @@ namespace UiPath.Terminal.Generic.EHLLApi
                         ReturnCode code = (ReturnCode)_ehllWrapper.ConvertPosition(field.RowStart, field.ColStart, out position);
                         LogHelper.CheckError(code, "EhllBridge.GetFieldText - ConvertPosition error");
 
-                        if ((int)code == 0)
+                        if (code == ReturnCode.Success)
                         {
                             int fieldLen = 0;
                             code = (ReturnCode)_ehllWrapper.FindCurrentFieldLength(position, out fieldLen);
                             LogHelper.CheckError(code, "EhllBridge.GetFieldText - FindCurrentFieldLength error");
-                            if ((int)code == 0)
+                            if (code == ReturnCode.Success)
                             {
                                 code = (ReturnCode)_ehllWrapper.CopyFieldToString(position, fieldLen, out textTmp);
                                 LogHelper.CheckError(code, "EhllBridge.GetFieldText - CopyFieldToString error");
 
                                 // If the direct copy fails, the text is cut from a full screen
                                 // read. That path reports success even though the copy failed.
-                                if ((int)code != 0) // if no field text
+                                if (code != ReturnCode.Success) // if no field text
                                 {
                                     string screenText;
 
@@ -993,7 +993,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                             }
                         }
 
-                        return ((int)code != 0) ? TerminalResultCode.Error : TerminalResultCode.Success;
+                        return (code != ReturnCode.Success) ? TerminalResultCode.Error : TerminalResultCode.Success;
                     }
                 );
 
@@ -1036,13 +1036,13 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                         ReturnCode code = (ReturnCode)_ehllWrapper.ConvertPosition(field.RowStart, field.ColStart, out position);
                         LogHelper.CheckError(code, "EhllBridge.SetFieldText - ConvertPosition error");
-                        if ((int)code == 0)
+                        if (code == ReturnCode.Success)
                         {
                             code = (ReturnCode)_ehllWrapper.CopyStringToField(position, text);
                             LogHelper.CheckError(code, "EhllBridge.SetFieldText - CopyStringToField error");
                         }
 
-                        return ((int)code != 0) ? TerminalResultCode.Error : TerminalResultCode.Success;
+                        return (code != ReturnCode.Success) ? TerminalResultCode.Error : TerminalResultCode.Success;
                     }
                 );
 
@@ -1079,7 +1079,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
                         ReturnCode code = (ReturnCode)_ehllWrapper.SendStr(keys);
                         LogHelper.CheckError(code, "EhllBridge.SendKeys error");
 
-                        return ((int)code != 0) ? TerminalResultCode.Error : TerminalResultCode.Success;
+                        return (code != ReturnCode.Success) ? TerminalResultCode.Error : TerminalResultCode.Success;
                     }
                 );
 
@@ -1111,11 +1111,11 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                         ReturnCode code = (ReturnCode)_ehllWrapper.ConvertPosition(row, column, out position);
                         LogHelper.CheckError(code, "EhllBridge.MoveCursor - ConvertPosition error");
-                        if ((int)code != 0) { return TerminalResultCode.Error; }
+                        if (code != ReturnCode.Success) { return TerminalResultCode.Error; }
 
                         code = (ReturnCode)_ehllWrapper.SetCursorPos(position);
                         LogHelper.CheckError(code, "EhllBridge.MoveCursor - SetCursorPos error");
-                        if ((int)code != 0) { return TerminalResultCode.Error; }
+                        if (code != ReturnCode.Success) { return TerminalResultCode.Error; }
 
                         return TerminalResultCode.Success;
                     }
@@ -1152,11 +1152,11 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                         ReturnCode code = (ReturnCode)_ehllWrapper.GetCursorPos(out position);
                         LogHelper.CheckError(code, "EhllBridge.GetCursor - GetCursorPos error");
-                        if ((int)code != 0) { return TerminalResultCode.Error; }
+                        if (code != ReturnCode.Success) { return TerminalResultCode.Error; }
 
                         code = (ReturnCode)_ehllWrapper.ConvertPosition(position, out rowTmp, out colTmp);
                         LogHelper.CheckError(code, "EhllBridge.GetCursor - ConvertPosition error");
-                        if ((int)code != 0) { return TerminalResultCode.Error; }
+                        if (code != ReturnCode.Success) { return TerminalResultCode.Error; }
 
                         return TerminalResultCode.Success;
                     }
@@ -1222,7 +1222,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                         code = (ReturnCode)_ehllWrapper.StartCommunicationNotification();
                         LogHelper.CheckError(code, "EhllBridge.StartCommNotification error");
-                        return ((int)code != 0) ? TerminalResultCode.EhllErrNotification : TerminalResultCode.Success;
+                        return (code != ReturnCode.Success) ? TerminalResultCode.EhllErrNotification : TerminalResultCode.Success;
                     }
                 );
 
@@ -1249,7 +1249,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                         code = (ReturnCode)_ehllWrapper.StopCommunicationNotification();
                         LogHelper.CheckError(code, "EhllBridge.StopCommNotification error");
-                        return ((int)code != 0) ? TerminalResultCode.EhllErrNotification : TerminalResultCode.Success;
+                        return (code != ReturnCode.Success) ? TerminalResultCode.EhllErrNotification : TerminalResultCode.Success;
                     }
                 );
 
@@ -1297,7 +1297,7 @@ namespace UiPath.Terminal.Generic.EHLLApi
 
                             return TerminalResultCode.Success;
                         }
-                        else if ((int)code != 0)
+                        else if (code != ReturnCode.Success)
                         {
                             return TerminalResultCode.EhllQueryCommError;
                         }
