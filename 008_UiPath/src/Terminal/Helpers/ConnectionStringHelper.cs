@@ -10,23 +10,22 @@ using UiPath.Terminal.Data;
   {
       public static string Serialize(ConnectionData connectionData)
     {
-          string str1 = string.Empty;
+          string json = string.Empty;
           if (connectionData != null)
         {
               using (MemoryStream memoryStream = new MemoryStream())
           {
-                  new DataContractJsonSerializer(connectionData.GetType()).WriteObject((Stream) memoryStream, (object) connectionData);
+                  new DataContractJsonSerializer(connectionData.GetType()).WriteObject(memoryStream, connectionData);
                   // Encoding.Default is used both here and in Deserialize, so the bytes round-trip
                   // only if both sides agree on it.
-                  str1 = Encoding.Default.GetString(memoryStream.ToArray());
+                  json = Encoding.Default.GetString(memoryStream.ToArray());
                   memoryStream.Close();
               }
           }
           // Double quotes are swapped for single quotes so the string can sit inside a quoted
           // value; Deserialize reverses this. A single quote inside a data value is written as
           // the JSON escape \u0027 first, so it comes back as itself.
-          string str2 = str1.Replace("'", "\\u0027").Replace('"', '\'');
-          return str2;
+          return json.Replace("'", "\\u0027").Replace('"', '\'');
       }
 
       public static ConnectionData Deserialize(string connectionString)
@@ -36,7 +35,7 @@ using UiPath.Terminal.Data;
           // ReadObject.
           using (MemoryStream memoryStream = new MemoryStream(Encoding.Default.GetBytes(connectionString.Replace('\'', '"'))))
         {
-              connectionData = (ConnectionData) new DataContractJsonSerializer(typeof (ConnectionData)).ReadObject((Stream) memoryStream);
+              connectionData = (ConnectionData) new DataContractJsonSerializer(typeof(ConnectionData)).ReadObject(memoryStream);
               memoryStream.Close();
           }
           return connectionData;

@@ -20,7 +20,7 @@ namespace UiPath.Terminal.Helpers
           get => _enumType;
           private set
         {
-              if ((object) _enumType == (object) value)
+              if (_enumType == value)
             return;
               // Nullable enums are accepted by checking their underlying type, which ProvideValue
               // and GetDescription then read the members of.

@@ -13,26 +13,25 @@ namespace UiPath.Terminal.Helpers
   {
       public static void RunUntilConditionOrTimeout(Func<bool> action, int timeout)
     {
-          // Ticks divided by 10000 gives milliseconds. This is a busy loop with no sleep, so it
-          // spins the CPU until the action returns true or the timeout passes.
-          long num1 = System.DateTime.Now.Ticks / 10000L;
-          long num2;
+          // This is a busy loop with no sleep, so it spins the CPU until the action returns true
+          // or the timeout passes.
+          long begin = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
           do
               ;
-          while (!action.Invoke() && (num2 = DateTime.Now.Ticks / 10000L) - num1 < (long) timeout);
+          while (!action.Invoke() && DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond - begin < timeout);
       }
 
       public static bool WaitUntilConditionOrTimeout(Func<bool> action, int timeout)
     {
-          long num1 = System.DateTime.Now.Ticks / 10000L;
-          long num2;
+          long begin = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+          long now;
           do
           {
               if (action.Invoke())
                   return true;
-              num2 = System.DateTime.Now.Ticks / 10000L;
+              now = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
           }
-          while (num2 - num1 < (long) timeout);
+          while (now - begin < timeout);
           return false;
       }
       

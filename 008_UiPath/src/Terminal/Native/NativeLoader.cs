@@ -70,11 +70,11 @@ namespace UiPath.Terminal.Native
         public static void Init()
         {
             // Save the location of where we are right now
-            int length = 10 * 1024;
-            StringBuilder buffer = new StringBuilder(length);
+            int bufferSize = 10 * 1024;
+            StringBuilder buffer = new StringBuilder(bufferSize);
             // A result of 0 means no DLL directory was set, so the finally block passes null,
             // which restores the default search order.
-            int length2 = NativeMethods.GetDllDirectory(length, buffer);
+            int oldDirectoryLength = NativeMethods.GetDllDirectory(bufferSize, buffer);
 
             // Set the location of the dependencies
             NativeMethods.SetDllDirectory(GetContentFolder());
@@ -88,7 +88,7 @@ namespace UiPath.Terminal.Native
             finally
             {
                 // Go back to where we were when we got here
-                NativeMethods.SetDllDirectory(length2 > 0 ? buffer.ToString() : null);
+                NativeMethods.SetDllDirectory(oldDirectoryLength > 0 ? buffer.ToString() : null);
             }
         }
 

@@ -23,7 +23,7 @@ namespace UiPath.Terminal.Service
         /// An unmatched provider type leaves ServiceImpl null, so every command then reports
         /// ServiceNotConnected instead of throwing.
         /// </summary>
-        internal InprocessTerminalProxy(ConnectionData connectionData, ITerminalCallback calbackImpl, string sshUser, SecureString sshPassword)
+        internal InprocessTerminalProxy(ConnectionData connectionData, ITerminalCallback callbackImpl, string sshUser, SecureString sshPassword)
         {
             switch (connectionData.ProviderType)
             {
@@ -32,10 +32,10 @@ namespace UiPath.Terminal.Service
                 case TerminalProviderType.UiPath:
                     throw new NotImplementedException(string.Format("The {0} provider is now deprecated. Use {1}", UiPath_Terminal.UiPathInternalProvider, UiPath_Terminal.UiPathNewProvider));
                 case TerminalProviderType.Generic:
-                    ServiceImpl = new TerminalServiceImpl(new EhllTerminal(), calbackImpl);
+                    ServiceImpl = new TerminalServiceImpl(new EhllTerminal(), callbackImpl);
                     break;
                 case TerminalProviderType.UiPathNew:
-                    ServiceImpl = new TerminalServiceImpl(new UiPathTerminalTT(sshUser, sshPassword), calbackImpl);
+                    ServiceImpl = new TerminalServiceImpl(new UiPathTerminalTT(sshUser, sshPassword), callbackImpl);
                     break;
             }
         }

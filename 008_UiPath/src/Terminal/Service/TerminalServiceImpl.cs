@@ -857,7 +857,7 @@ namespace UiPath.Terminal.Service
             List<TerminalField> orderedFields = screenData.Fields
                                                         .OrderBy(field => field.RowStart)
                                                         .ThenBy(field => field.ColStart)
-                                                        .ToList<TerminalField>();
+                                                        .ToList();
 
             // Invalidate fields outside screen
             int maxRow = screenData.Size.Rows;
@@ -914,14 +914,14 @@ namespace UiPath.Terminal.Service
             screenData.Fields = orderedFields.ToArray();
 
             // Populate previous and next field
-            PopulatePrevNextFiled(screenData);
+            PopulatePrevNextField(screenData);
         }
 
         /// <summary>
         /// This must run after filtering and ordering, because neighbours are taken by array
         /// position in the final Fields array.
         /// </summary>
-        private static void PopulatePrevNextFiled(ScreenData screenData)
+        private static void PopulatePrevNextField(ScreenData screenData)
         {
             for (int crtFieldIdx = 0; crtFieldIdx < screenData.Fields.Length; crtFieldIdx++)
             {
@@ -1047,7 +1047,7 @@ namespace UiPath.Terminal.Service
 
             if (null == criteria)
             {
-                return filteredFields.Cast<TerminalField>().ToArray();
+                return filteredFields.ToArray();
             }
 
             if (null != criteria.LabeledBy)
@@ -1071,7 +1071,7 @@ namespace UiPath.Terminal.Service
                 filteredFields = filteredFields.Where(terminalField => terminalField.ColStart == criteria.ColStart);
             }
 
-            return filteredFields.Cast<TerminalField>().ToArray();
+            return filteredFields.ToArray();
         }
 
         /// <summary>
@@ -1102,7 +1102,7 @@ namespace UiPath.Terminal.Service
                                     long start = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 
                                     // poll for condition or timeout
-                                    long duration = 0;
+                                    long now = 0;
                                     do
                                     {
                                         TerminalResultCode result = action();
@@ -1112,8 +1112,8 @@ namespace UiPath.Terminal.Service
                                         }
 
                                         Thread.Sleep(POLL_INTERVAL);
-                                        duration = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
-                                    } while (timeout < 0 || duration - start < timeout);
+                                        now = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                                    } while (timeout < 0 || now - start < timeout);
 
                                     Log.Instance.Warn("BrokerService.RunWithTimeout timeout:{0}", timeout);
                                     return TerminalResultCode.Timeout;

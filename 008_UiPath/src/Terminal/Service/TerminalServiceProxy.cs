@@ -28,14 +28,14 @@ namespace UiPath.Terminal.Service
 
         protected string _serviceAddress = string.Empty;
         protected ITerminalService _channel;
-        protected ITerminalCallback _calbackImpl;
+        protected ITerminalCallback _callbackImpl;
 
         internal TerminalServiceProxy(
             string serviceAddress,
-            ITerminalCallback calbackImpl)
+            ITerminalCallback callbackImpl)
         {
             _serviceAddress = serviceAddress;
-            _calbackImpl = calbackImpl;
+            _callbackImpl = callbackImpl;
 
             Initialize();
         }
@@ -55,7 +55,7 @@ namespace UiPath.Terminal.Service
             // callback instance.
             _channel = new NamedPipeClientBuilder<ITerminalService, ITerminalCallback>(_serviceAddress, services)
                     .RequestTimeout(ServiceConfig.WcfReceiveTimeout)
-                    .CallbackInstance(_calbackImpl)
+                    .CallbackInstance(_callbackImpl)
                     .Build();
         }
 
@@ -65,7 +65,7 @@ namespace UiPath.Terminal.Service
         protected void Release()
         {
             _channel = null;
-            _calbackImpl = null;
+            _callbackImpl = null;
             _serviceAddress = null;
         }        
 
@@ -341,7 +341,7 @@ namespace UiPath.Terminal.Service
             // Every exception type is reported as a disconnect with UiPathTeminalHostIOError.
             Trace.TraceError($"Exception encountered while communicating with UiPathTerminalHost: {e.Message}");
             Trace.TraceError(e.StackTrace);
-            _calbackImpl.ConnectionChanged(ConnectionStatus.Disconnected, TerminalResultCode.UiPathTeminalHostIOError);
+            _callbackImpl.ConnectionChanged(ConnectionStatus.Disconnected, TerminalResultCode.UiPathTeminalHostIOError);
         }
     }
 }
