@@ -87,9 +87,9 @@ namespace UiPath.Terminal
                     var brokerProcessPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                     // The helper executables are looked up two folders above this assembly, under
                     // host/net6.0-windows7.0.
-                    var hostAssembliesPath = Path.GetFullPath(Path.Combine(brokerProcessPath, "..", "..", "host", "net6.0-windows7.0"));
-                    var brokerProcessX86Path = Path.Combine(hostAssembliesPath, "UiPath.Terminal.Host.exe");
-                    var brokerProcessX64Path = Path.Combine(hostAssembliesPath, "UiPath.Terminal.Host.x64.exe");
+                    var hostAssembliesPath = Path.GetFullPath(Path.Combine(brokerProcessPath, ServiceConfig.UpFolder, ServiceConfig.UpFolder, ServiceConfig.HostPath, ServiceConfig.FrameworkPath));
+                    var brokerProcessX86Path = Path.Combine(hostAssembliesPath, ServiceConfig.ServiceHostProcess);
+                    var brokerProcessX64Path = Path.Combine(hostAssembliesPath, ServiceConfig.ServiceHostProcessX64);
 
                     // Only the 32-bit helper's path is checked here; a missing 64-bit helper
                     // surfaces later, when Process.Start fails.
@@ -200,8 +200,7 @@ namespace UiPath.Terminal
                 // is closed straight away.
                 do
                 {
-                    Mutex m = null;
-                    if (Mutex.TryOpenExisting(syncMutexName, out m))
+                    if (Mutex.TryOpenExisting(syncMutexName, out Mutex m))
                     {
                         m.Close();
                         return true;

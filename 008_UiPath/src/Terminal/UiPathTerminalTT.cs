@@ -140,8 +140,7 @@ namespace UiPath.Terminal
                     Log.Instance.Error("UiPathTerminal.Connect Error starting session {0}", _res);
                     return TerminalResultCode.InvalidConnectionData;
                 }
-                String ieConnectionNam = connectionData.InternalEncoding;
-                _res = _ttSession.PropSetValue("DBCSPrimaryCodePage", GetEncoding(ieConnectionNam));
+                _res = _ttSession.PropSetValue("DBCSPrimaryCodePage", GetEncoding(connectionData.InternalEncoding));
                 _res = _ttSession.CommConnect();
 
                 if (_res != TTResult.Ok && _res != TTResult.OkWarning)
@@ -254,7 +253,7 @@ namespace UiPath.Terminal
         {
             Log.Instance.Trace("UiPathTerminal.GetScreen");
 
-            ScreenData section = new ScreenData()
+            ScreenData screenData = new ScreenData()
             {
                 RawText = this._screenCache
             };
@@ -297,10 +296,10 @@ namespace UiPath.Terminal
                     fields.Add(ConvertField(row, col, len, new string(contentChars, startPos, len), attributes[startPos], fieldAttribs, fgColors[startPos]));
                 }
                 if (fields.Count > 0)
-                    section.Fields = fields.ToArray();
+                    screenData.Fields = fields.ToArray();
                 else //IBM VT mode has no fields
                 {
-                    section.Fields = new UiPath.Terminal.Data.TerminalField[this._screenHeight];
+                    screenData.Fields = new UiPath.Terminal.Data.TerminalField[this._screenHeight];
 
                     for (int row = 0; row < this._screenHeight; row++)
                     {
@@ -320,16 +319,16 @@ namespace UiPath.Terminal
                         field.Visible = true;
                         field.ForegroundColor = System.Drawing.Color.Green.ToArgb();
 
-                        section.Fields[row] = field;
+                        screenData.Fields[row] = field;
                     }
                 }
 
                 ScreenPosition position = null;
                 _ttSession.DispGetCursorPos(out position);
 
-                section.Cursor = new CursorPosition(position.row + 1, position.col + 1);
-                section.Size = new ScreenSize(_screenHeight, _screenWidth);
-                section.Error = TerminalResultCode.Success;
+                screenData.Cursor = new CursorPosition(position.row + 1, position.col + 1);
+                screenData.Size = new ScreenSize(_screenHeight, _screenWidth);
+                screenData.Error = TerminalResultCode.Success;
             }
             catch (Exception e)
             {
@@ -337,7 +336,7 @@ namespace UiPath.Terminal
                 RaiseError(TerminalResultCode.ErrorGetScreen);
             }
             Log.Instance.Trace("UiPathTerminal.GetScreen - Exit");
-            return section;
+            return screenData;
         }
 
         public System.Drawing.Color GetColorAtPosition(int row, int column)
@@ -439,7 +438,7 @@ namespace UiPath.Terminal
                         CheckScreenChanged();
                         return TerminalResultCode.Success;
                     }
-                    FireFiledChangedEvent(fieldPosition.row, fieldPosition.col, keys);
+                    FireFieldChangedEvent(fieldPosition.row, fieldPosition.col, keys);
                     return TerminalResultCode.Success;
                 }
                 Log.Instance.Error("UiPathTerminal.SendKeys error: {0}", _res);
@@ -493,9 +492,9 @@ namespace UiPath.Terminal
                 if (wait)
                     res = TerminalResultCode.Success;
 
-                KeyboardState keyboardState2 = default;
-                _ttSession.EmGetKeyboardState(ref keyboardState2);
-                if (keyboardState2 != KeyboardState.Unlocked)
+                KeyboardState keyboardState = default;
+                _ttSession.EmGetKeyboardState(ref keyboardState);
+                if (keyboardState != KeyboardState.Unlocked)
                     res = TerminalResultCode.KeyboardLocked;
             }
             catch (Exception e)
@@ -652,7 +651,7 @@ namespace UiPath.Terminal
                 if (keyboardState != KeyboardState.Unlocked)
                     return TerminalResultCode.KeyboardLocked;
 
-                FireFiledChangedEvent(row, col, text);
+                FireFieldChangedEvent(row, col, text);
                 actualText = text;
 
                 return TerminalResultCode.Success;
@@ -674,8 +673,8 @@ namespace UiPath.Terminal
 
         private void SetVtOperatingMode(int termId)
         {
-            int operatingMode = 51; //VT100
-            if (termId == 7) operatingMode = 52; //VT100 Wide
+            int operatingMode = (int)TTermOperatingMode.VT100;
+            if (termId == (int)TTVtTermId.VT420) operatingMode = (int)TTermOperatingMode.VT400;
             _res = _ttSession.PropSetValue("OperatingMode", operatingMode);
             if (_res == TTResult.Ok) return;
             Log.Instance.Error("UiPathTerminal.SetVtOperatingMode Error {0}", _res);
@@ -904,7 +903,7 @@ namespace UiPath.Terminal
             switch (_terminalType)
             {
                 case TerminalType.Terminal3270:
-                    SetEmulationMode("ibm3270");
+                    SetEmulationMode(TTermEmulationType.IBM3270);
                     //Enable ExtendedAttributes by default now.
                     TTermErrorHandling(_ttSession.PropSetValue("ExtendedAttributes", true), "EnableExtendedAttributes");
                     // Enable screen size switching before the model is changed, the screen will be refreshed.
@@ -912,32 +911,32 @@ namespace UiPath.Terminal
                     TTermErrorHandling(_ttSession.PropSetValue("Personality", connectionData.TerminalModel), "SetTerminalModel");
                     break;
                 case TerminalType.Terminal5250:
-                    SetEmulationMode("ibm5250");
+                    SetEmulationMode(TTermEmulationType.IBM5250);
                     TTermErrorHandling(_ttSession.PropSetValue("MapEnterToFieldPlus", false), "DisableMapEnterToFieldPlus");
                     TTermErrorHandling(_ttSession.PropSetValue("IBM 5250 Mode",
                         connectionData.TerminalModel == 0 ? 62 : connectionData.TerminalModel),
                         "SetTerminalModel");
                     break;
                 case TerminalType.TerminalVT:
-                    SetEmulationMode("vt");
+                    SetEmulationMode(TTermEmulationType.VT);
                     SetVtOperatingMode(connectionData.TerminalModel % 10);
                     SetVtTerminalId((TTVtTermId)connectionData.TerminalModel);
                     break;
                 case TerminalType.TerminalHP:
-                    SetEmulationMode("hp");
+                    SetEmulationMode(TTermEmulationType.HP);
                     TTermErrorHandling(_ttSession.PropSetValue("HPModel", connectionData.TerminalModel), "SetTerminalModel");
                     break;
                 case TerminalType.TerminalANSI:
-                    SetEmulationMode("ansi");
+                    SetEmulationMode(TTermEmulationType.ANSI);
                     break;
                 case TerminalType.TerminalSCOANSI:
-                    SetEmulationMode("scoansi");
+                    SetEmulationMode(TTermEmulationType.SCOANSI);
                     break;
                 case TerminalType.TerminalT653X:
-                    SetEmulationMode("t653x");
+                    SetEmulationMode(TTermEmulationType.T653X);
                     break;
                 case TerminalType.TerminalWYSE:
-                    SetEmulationMode("wyse");
+                    SetEmulationMode(TTermEmulationType.WYSE);
 
                     int termModel = connectionData.TerminalModel % 10;
                     int sizeMode = connectionData.TerminalModel / 10;
@@ -950,7 +949,7 @@ namespace UiPath.Terminal
                     break;
                 default:
                     //default to 3270 emulation
-                    SetEmulationMode("ibm3270");
+                    SetEmulationMode(TTermEmulationType.IBM3270);
                     break;
             }
         }
@@ -962,7 +961,7 @@ namespace UiPath.Terminal
         /// <returns>Internal encoding code page number, 37 when the name is unknown</returns>
         private static int GetEncoding(string encoding)
         {
-            return Enum.TryParse(encoding, false, out EncodingsTT result) ? (int)result : 37;
+            return Enum.TryParse(encoding, false, out EncodingsTT result) ? (int)result : (int)EncodingsTT.IBM037;
         }
 
         public static string ReplaceUnprintableCharactersFromString(string inputValue)
@@ -1045,15 +1044,15 @@ namespace UiPath.Terminal
             RaiseScreenChanged();
         }
 
-        private void FireFiledChangedEvent(int row, int col, string text)
+        private void FireFieldChangedEvent(int row, int col, string text)
         {
-            Log.Instance.Trace("UiPathTerminal.FireFiledChangedEvent row={0}, col={1}, len={2}", row, col, text.Length);
+            Log.Instance.Trace("UiPathTerminal.FireFieldChangedEvent row={0}, col={1}, len={2}", row, col, text.Length);
             UiPath.Terminal.Data.TerminalField field = null;
             UInt32[] attribs;
             _res = _ttSession.DispReadAttrs(row, col, text.Length, out attribs);
             if (_res != TTResult.Ok)
             {
-                Log.Instance.Error("UiPathTerminal.FireFiledChangedEvent DispReadAttrs Error {0}", _res);
+                Log.Instance.Error("UiPathTerminal.FireFieldChangedEvent DispReadAttrs Error {0}", _res);
                 RaiseError(TerminalResultCode.TTermReadAttributesError);
                 return;
             }
@@ -1061,7 +1060,7 @@ namespace UiPath.Terminal
             _res = _ttSession.DispReadColors(row, col, text.Length, out fgColors, out bgColors);
             if (_res != TTResult.Ok)
             {
-                Log.Instance.Error("UiPathTerminal.FireFiledChangedEvent DispReadColors Error {0}", _res);
+                Log.Instance.Error("UiPathTerminal.FireFieldChangedEvent DispReadColors Error {0}", _res);
                 RaiseError(TerminalResultCode.TTermReadColorAttrsError);
                 return;
             }
@@ -1099,9 +1098,9 @@ namespace UiPath.Terminal
         #endregion
         private bool IsKeyboardUnlocked()
         {
-            KeyboardState keyboardState1 = default;
-            _ttSession.EmGetKeyboardState(ref keyboardState1);
-            return Connected && keyboardState1 == KeyboardState.Unlocked;
+            KeyboardState keyboardState = default;
+            _ttSession.EmGetKeyboardState(ref keyboardState);
+            return Connected && keyboardState == KeyboardState.Unlocked;
         }
     }
 }

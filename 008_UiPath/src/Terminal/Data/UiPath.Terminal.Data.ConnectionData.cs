@@ -14,7 +14,7 @@ namespace UiPath.Terminal.Data
         /// <summary>
         /// This is 0x17, which is 23, the standard Telnet port.
         /// </summary>
-        private const int DefaultPort = 0x17;
+        private const int DefaultPort = 23;
         private const string DefaultEhllFunction = "hllapi";
         private const string DefaultEhllSession = "A";
         private const bool DefaultEhllEnhanced = true;

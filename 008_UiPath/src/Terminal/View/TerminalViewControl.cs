@@ -645,7 +645,7 @@ namespace UiPath.Terminal.View
             }
 
             // call function to let the consumer know (e.g. to execute GetField, set value, etc)
-            RaiseFieldChanged(field, e.ChangedButton);
+            RaiseTerminalFieldMouseDown(field, e.ChangedButton);
         }
 
         /// <summary>
@@ -690,7 +690,7 @@ namespace UiPath.Terminal.View
             EndSelection(e.GetPosition(this));
         }
 
-        private void RaiseFieldChanged(TerminalField field, MouseButton button)
+        private void RaiseTerminalFieldMouseDown(TerminalField field, MouseButton button)
         {
             var arg = new TerminalFieldMouseDownEventArgs(TerminalFieldMouseDownEvent, field, button);
             this.RaiseEvent(arg);
@@ -772,7 +772,7 @@ namespace UiPath.Terminal.View
                 if (selectionStart.Row != selectionEnd.Row || selectionStart.Column != selectionEnd.Column)
                 {
                     doSelect = true;
-                    RaiseFieldChanged(null, MouseButton.Left);
+                    RaiseTerminalFieldMouseDown(null, MouseButton.Left);
                     Highlight((TerminalField)null, true);
                 }
             }
