@@ -7,12 +7,12 @@ namespace UiPath.Shared.Activities.Business
 {
     internal static class MetadataInfoExtensions
     {
-        public static IEnumerable<string> GetDependsOnPropertyName(this ModelProperty property, string type = null) => property.GetInfoFromAttribute("DependsOn", type: type);
+        public static IEnumerable<string> GetDependsOnPropertyName(this ModelProperty property, string type = null) => property.GetInfoFromAttribute(SharedMetadataInfoKeys.DependsOn, type: type);
 
         /// <summary>
         /// Only the first RealType entry counts; with none the result is null.
         /// </summary>
-        public static string GetRealType(this ModelProperty property) => property.GetInfoFromAttribute("RealType").FirstOrDefault();
+        public static string GetRealType(this ModelProperty property) => property.GetInfoFromAttribute(SharedMetadataInfoKeys.RealType).FirstOrDefault();
 
         internal static IEnumerable<string> GetInfoFromAttribute(this ModelProperty property, string key, string type = null)
         {
