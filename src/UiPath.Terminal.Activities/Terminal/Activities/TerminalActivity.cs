@@ -61,8 +61,7 @@ namespace UiPath.Terminal.Activities
             // negative included.
             if (this.TimeoutMS.Expression != null)
                 timeout = this.TimeoutMS.Get(context);
-            CommandOptions options = new CommandOptions(this.WaitType, timeout);
-            return options;
+            return new CommandOptions(this.WaitType, timeout);
         }
 
         /// <summary>
@@ -71,8 +70,7 @@ namespace UiPath.Terminal.Activities
         /// </summary>
         public CommandOptions GetOptions()
         {
-            CommandOptions options = new CommandOptions(DefaultWait, DefaultTimeout);
-            return options;
+            return new CommandOptions(DefaultWait, DefaultTimeout);
         }
 
         protected int GetDelay(AsyncCodeActivityContext context)
@@ -189,8 +187,7 @@ namespace UiPath.Terminal.Activities
             // telemetry.
             if (error != TerminalResultCode.Success)
             {
-                var ex = new Exception(String.Format(Resources.TerminalErrorException, error));
-                throw ex;
+                throw new Exception(String.Format(Resources.TerminalErrorException, error));
             }
         }
     }

@@ -35,7 +35,7 @@ namespace UiPath.Terminal.Activities
             TerminalConnection connection = GetTerminalConnectionFromContext(context);
             // Argument values must be read here on the workflow thread; the context cannot be used
             // inside the background task.
-            TerminalField criteria = GetFieldCriteria(context); ;
+            TerminalField criteria = GetFieldCriteria(context);
             int delay = GetDelay(context);
             CommandOptions options = GetOptions(context);
 

@@ -307,7 +307,7 @@ namespace UiPath.Terminal.Activities
             // run time.
             if (ConnectionString?.Expression is Literal<string> connLiteral)
             {
-                var connData = ConnectionStringHelper.Deserialize(connLiteral?.Value);
+                var connData = ConnectionStringHelper.Deserialize(connLiteral.Value);
                 if (connData.ProviderType == TerminalProviderType.UiPath)
                 {
                     metadata.AddValidationError(Resources.InternalProviderDeprecated);

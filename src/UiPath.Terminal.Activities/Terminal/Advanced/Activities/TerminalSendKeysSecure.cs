@@ -36,21 +36,21 @@ namespace UiPath.Terminal.Advanced.Activities
                 // HandleError.
                 var result = default(Enums.TerminalResultCode);
                 
-                IntPtr h = IntPtr.Zero;
+                IntPtr textPointer = IntPtr.Zero;
                 try
                 {
                     // The secret is decoded into unmanaged memory, so it can be zeroed after use
                     // instead of waiting on the garbage collector.
-                    h = Marshal.SecureStringToGlobalAllocUnicode(secureText);
+                    textPointer = Marshal.SecureStringToGlobalAllocUnicode(secureText);
                     // PtrToStringUni still makes a managed copy of the secret, and that copy is
                     // not zeroed.
-                    result = terminalConnection.SendKeys(Marshal.PtrToStringUni(h), options);
+                    result = terminalConnection.SendKeys(Marshal.PtrToStringUni(textPointer), options);
                 }
                 finally
                 {
                     // Runs even when SendKeys throws, so the plain-text buffer is always wiped; on
-                    // an early failure h is still IntPtr.Zero.
-                    Marshal.ZeroFreeGlobalAllocUnicode(h);
+                    // an early failure textPointer is still IntPtr.Zero.
+                    Marshal.ZeroFreeGlobalAllocUnicode(textPointer);
                 }
 
                 // Checked only after the buffer is freed, so an error thrown here never leaves
