@@ -95,21 +95,21 @@ namespace UiPath.Terminal.Activities.Design
                 }
                 else if (split.Length > 2)
                 {
-                    // l1 is the first half plus one character, so a separator sitting exactly in
-                    // the middle still counts. For example, "Get Text At Position" has length 20,
-                    // so l1 is "Get Text At", the break is at index 8, and the lines are "Get
-                    // Text" and "At Position".
-                    var l1 = text.Substring(0, text.Length / 2 + 1);
-                    var l2 = text.Substring(text.Length / 2 + 1);
-                    int smi = l1.LastIndexOfAny(splitChars);
+                    // firstHalf is the first half plus one character, so a separator sitting
+                    // exactly in the middle still counts. For example, "Get Text At Position" has
+                    // length 20, so firstHalf is "Get Text At", the break is at index 8, and the
+                    // lines are "Get Text" and "At Position".
+                    var firstHalf = text.Substring(0, text.Length / 2 + 1);
+                    var secondHalf = text.Substring(text.Length / 2 + 1);
+                    int breakIndex = firstHalf.LastIndexOfAny(splitChars);
                     // If there is no separator in the first half, or only one at index 0, the
                     // break moves to the first separator in the second half. The offset turns that
                     // index back into a position in the whole text.
-                    if (smi <= 0)
-                        smi = l2.IndexOfAny(splitChars) + text.Length / 2 + 1;
-                    Label1Text = text.Substring(0, smi).Trim();
-                    // The character at smi is the separator itself and is skipped.
-                    Label2Text = text.Substring(smi + 1).Trim();
+                    if (breakIndex <= 0)
+                        breakIndex = secondHalf.IndexOfAny(splitChars) + text.Length / 2 + 1;
+                    Label1Text = text.Substring(0, breakIndex).Trim();
+                    // The character at breakIndex is the separator itself and is skipped.
+                    Label2Text = text.Substring(breakIndex + 1).Trim();
                 }
             }
 

@@ -208,9 +208,9 @@ namespace UiPath.Terminal.Activities.Design
                 catch (Exception ex)
                 {
                     Trace.TraceError("Invalid connection string: {0}", ex.ToString());
-                    // InternalWpf is not in SupportedProviders, so it always arrives here through
-                    // the NotSupportedException. It is switched to Internal with a warning instead
-                    // of the generic error.
+                    // The deprecated UiPath provider is not in SupportedProviders, so it always
+                    // arrives here through the NotSupportedException. It is switched to UiPathNew
+                    // with a warning instead of the generic error.
                     if (ConnectionData.ProviderType == TerminalProviderType.UiPath)
                     {
                         // Warn the user that the provider is deprecated
@@ -412,16 +412,16 @@ namespace UiPath.Terminal.Activities.Design
                 // The description is empty only before the first extension, so the separators go
                 // between entries and not before the first one.
                 bool isFirst = (filterDescription.Length == 0);
-                string ex = $"*.{extension}";
+                string pattern = $"*.{extension}";
                 if (!isFirst)
                 {
                     filterDescription.Append(", ");
                     filterExtensions.Append(';');
                 }
-                filterDescription.Append(ex);
-                filterExtensions.Append(ex);
+                filterDescription.Append(pattern);
+                filterExtensions.Append(pattern);
             }
-            dialog.Filter = $"{UiPath_Terminal_Activities_Design.FileFilterProfile} ({filterDescription.ToString()})|{filterExtensions.ToString()}|{UiPath_Terminal_Activities_Design.FileFilterAll}|*.*";
+            dialog.Filter = $"{UiPath_Terminal_Activities_Design.FileFilterProfile} ({filterDescription})|{filterExtensions}|{UiPath_Terminal_Activities_Design.FileFilterAll}|*.*";
             dialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
             if (true == dialog.ShowDialog())
             {
@@ -613,16 +613,16 @@ namespace UiPath.Terminal.Activities.Design
             FieldInfo? field = ConnectionData.ProviderType.GetType().GetField(ConnectionData.ProviderType.ToString());
             if (field != null)
             {
-                var res = (TerminalInfoAttribute[])field.GetCustomAttributes(typeof(TerminalInfoAttribute), false);
-                if (res == null || res.Length == 0)
+                var attributes = (TerminalInfoAttribute[])field.GetCustomAttributes(typeof(TerminalInfoAttribute), false);
+                if (attributes == null || attributes.Length == 0)
                     return null;
 
                 // Providers that do not allow Profile have no profile extension, even if the
                 // attribute sets one.
-                if ((res[0].AllowedType & AllowedConnectionType.Profile) == 0)
+                if ((attributes[0].AllowedType & AllowedConnectionType.Profile) == 0)
                     return null;
 
-                return res[0].ProfileFileExtension;
+                return attributes[0].ProfileFileExtension;
             }
 
             return null;
@@ -636,11 +636,11 @@ namespace UiPath.Terminal.Activities.Design
             FieldInfo? field = ConnectionData.ProviderType.GetType().GetField(ConnectionData.ProviderType.ToString());
             if (field != null)
             {
-                var res = (TerminalInfoAttribute[])field.GetCustomAttributes(typeof(TerminalInfoAttribute), false);
-                if (res == null || res.Length == 0)
+                var attributes = (TerminalInfoAttribute[])field.GetCustomAttributes(typeof(TerminalInfoAttribute), false);
+                if (attributes == null || attributes.Length == 0)
                     return null;
 
-                return res[0];
+                return attributes[0];
             }
 
             return null;

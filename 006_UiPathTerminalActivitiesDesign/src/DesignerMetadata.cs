@@ -22,8 +22,8 @@ namespace UiPath.Terminal.Activities.Design
         /// The classic and dark colour dictionaries are passed to ThemeUtils.SetupTheme at the end
         /// of Register.
         /// </summary>
-        private const string _pathToRegexClassicThemeResources = "pack://application:,,,/UiPath.Terminal.Activities.Design;component/Themes/ClassicThemeColors.xaml";
-        private const string _pathToRegexDarkThemeResources = "pack://application:,,,/UiPath.Terminal.Activities.Design;component/Themes/DarkThemeColors.xaml";
+        private const string _pathToClassicThemeResources = "pack://application:,,,/UiPath.Terminal.Activities.Design;component/Themes/ClassicThemeColors.xaml";
+        private const string _pathToDarkThemeResources = "pack://application:,,,/UiPath.Terminal.Activities.Design;component/Themes/DarkThemeColors.xaml";
 
         public void Register()
         {
@@ -113,8 +113,8 @@ namespace UiPath.Terminal.Activities.Design
             // Attributes added to the builder after this call would not be registered.
             MetadataStore.AddAttributeTable(builder.CreateTable());
 
-            ThemeUtils.SetupTheme(_pathToRegexClassicThemeResources,
-                                  _pathToRegexDarkThemeResources);
+            ThemeUtils.SetupTheme(_pathToClassicThemeResources,
+                                  _pathToDarkThemeResources);
 
         }
         /// <summary>

@@ -144,18 +144,16 @@ namespace UiPath.Terminal.Activities.Design
                     throw new Data.ConnectionException(UiPath_Terminal_Activities_Design.ErrorInitiateTerminal, UiPath.Terminal.Enums.TerminalResultCode.InvalidConnectionData, UiPath.Terminal.Enums.ConnectionStatus.Disconnected);
                 }
 
-                System.Collections.ObjectModel.Collection<BaseTerminalActivity> recordedActivities = null;
-
                 TerminalWindow wizardWindow = new TerminalWindow(terminalConnection, true);
                 wizardWindow.ShowDialog();
 
-                recordedActivities = wizardWindow.RecordedActivities;
+                System.Collections.ObjectModel.Collection<BaseTerminalActivity> recordedActivities = wizardWindow.RecordedActivities;
 
                 // Null when the window closed with nothing recorded; the workflow is then left
                 // untouched.
                 if (recordedActivities != null)
                 {
-                    using ModelEditingScope modelEditingScope = scopeActivities?.BeginEdit();
+                    using ModelEditingScope modelEditingScope = scopeActivities.BeginEdit();
 
                     foreach (var recordedActivity in recordedActivities)
                     {
@@ -190,9 +188,9 @@ namespace UiPath.Terminal.Activities.Design
         /// <summary>
         /// True only for a literal connection string with no SSH user name set.
         /// </summary>
-        public bool IsWizardEnabled { get { return IsConnectionStingLiteral && !IsPropertySet("SSHUserName"); } }
+        public bool IsWizardEnabled { get { return IsConnectionStringLiteral && !IsPropertySet("SSHUserName"); } }
 
-        private bool IsConnectionStingLiteral
+        private bool IsConnectionStringLiteral
         {
             get
             {

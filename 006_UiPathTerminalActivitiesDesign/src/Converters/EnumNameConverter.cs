@@ -25,10 +25,10 @@ namespace UiPath.Terminal.Activities.Design.Converters
                 {
                     var attributes = (DescriptionAttribute[])fieldInfo.GetCustomAttributes(typeof(DescriptionAttribute), false);
                     // A missing, null or empty Description falls back to the member name.
-                    if (attributes.Length == 0 || attributes[0].Description == null || attributes[0].Description?.Length == 0)
+                    if (attributes.Length == 0 || string.IsNullOrEmpty(attributes[0].Description))
                         return value.ToString();
                     
-                    return ((DescriptionAttribute[])fieldInfo.GetCustomAttributes(typeof(DescriptionAttribute), false))[0].Description;
+                    return attributes[0].Description;
                         
                 }
             }

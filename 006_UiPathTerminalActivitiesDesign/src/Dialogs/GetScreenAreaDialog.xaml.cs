@@ -71,7 +71,7 @@ namespace UiPath.Terminal.Activities.Design.Dialogs
             {
                 MessageBox.Show(Properties.UiPath_Terminal_Activities_Design.WarnEndColumn, Properties.UiPath_Terminal_Activities_Design.Error, MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
-            };
+            }
 
             DialogResult = true; //dialog returned ok
             Close();
