@@ -49,22 +49,22 @@ namespace UiPath.Terminal.Attachmate
             if (resolvePath == null)
             {
                 // The PATH entries are searched in order and the first match wins.
-                foreach (var p in Environment.GetEnvironmentVariable("PATH").Split(';'))
+                foreach (var folder in Environment.GetEnvironmentVariable("PATH").Split(';'))
                 {
-                    var q = Path.Combine(p, name);
-                    if (File.Exists(q))
+                    var file = Path.Combine(folder, name);
+                    if (File.Exists(file))
                     {
-                        resolvePath = p;
-                        return Assembly.LoadFile(q);
+                        resolvePath = folder;
+                        return Assembly.LoadFile(file);
                     }
                 }
             }
             else
             {
-                var q = Path.Combine(resolvePath, name);
-                if (File.Exists(q))
+                var file = Path.Combine(resolvePath, name);
+                if (File.Exists(file))
                 {
-                    return Assembly.LoadFile(q);
+                    return Assembly.LoadFile(file);
                 }
             }
             // Returning null lets the runtime continue with its normal failure for that assembly.
@@ -119,7 +119,7 @@ namespace UiPath.Terminal.Attachmate
                 // Handlers are subscribed only after LoadTypes succeeds, since terminalDelegate
                 // can be null before that.
                 terminalDelegate.Connected += ConnectedHandler;
-                terminalDelegate.Disconnected += DisconectedHandler;
+                terminalDelegate.Disconnected += DisconnectedHandler;
                 terminalDelegate.Closed += ClosedHandler;
                 terminalDelegate.CursorChanged += CursorChangedHandler;
                 terminalDelegate.ScreenChanged += ScreenChangedHandler;
@@ -163,7 +163,7 @@ namespace UiPath.Terminal.Attachmate
             ConnectionChanged?.Invoke(sender, new ConnectionChangedEventArgs(ConnectionStatus.Disconnected, TerminalResultCode.Success));
         }
 
-        private void DisconectedHandler(object sender, EventArgs e)
+        private void DisconnectedHandler(object sender, EventArgs e)
         {
             ConnectionChanged?.Invoke(sender, new ConnectionChangedEventArgs(ConnectionStatus.Disconnected, TerminalResultCode.Success));
         }
@@ -192,7 +192,7 @@ namespace UiPath.Terminal.Attachmate
                         terminalDelegate.Disconnect();
                     }
                     terminalDelegate.Connected -= ConnectedHandler;
-                    terminalDelegate.Disconnected -= DisconectedHandler;
+                    terminalDelegate.Disconnected -= DisconnectedHandler;
                     terminalDelegate.Closed -= ClosedHandler;
                     terminalDelegate.CursorChanged -= CursorChangedHandler;
                     terminalDelegate.ScreenChanged -= ScreenChangedHandler;

@@ -26,7 +26,7 @@ internal class IbmTerminalProxy : ITerminalProxy, ITerminalActions
     /// lock and unlock but not cursor moves. It is started on connect and stopped and set to null
     /// on disconnect or close.
     /// </summary>
-    private Timer poolingTimer;
+    private Timer pollingTimer;
 
     private int lastCursorRow;
 
@@ -37,11 +37,11 @@ internal class IbmTerminalProxy : ITerminalProxy, ITerminalActions
         this.reflectionTerminal = reflectionTerminal;
         // The timer is enabled here, before any connection exists, so it already polls while the
         // session is still unconnected.
-        poolingTimer = new Timer();
-        poolingTimer.Interval = 500.0;
-        poolingTimer.Enabled = true;
-        poolingTimer.AutoReset = true;
-        poolingTimer.Elapsed += TimerElapsed;
+        pollingTimer = new Timer();
+        pollingTimer.Interval = 500.0;
+        pollingTimer.Enabled = true;
+        pollingTimer.AutoReset = true;
+        pollingTimer.Elapsed += TimerElapsed;
         // Stopping on both disconnect and close keeps the timer from reading the screen of a
         // session that has gone away.
         reflectionTerminal.AfterDisconnect += StopTimer;
@@ -386,7 +386,7 @@ internal class IbmTerminalProxy : ITerminalProxy, ITerminalActions
     {
         try
         {
-            poolingTimer?.Stop();
+            pollingTimer?.Stop();
         }
         catch
         {
@@ -397,7 +397,7 @@ internal class IbmTerminalProxy : ITerminalProxy, ITerminalActions
     {
         try
         {
-            poolingTimer.Start();
+            pollingTimer.Start();
         }
         catch
         {

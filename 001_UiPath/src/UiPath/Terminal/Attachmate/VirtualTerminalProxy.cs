@@ -19,7 +19,7 @@ namespace UiPath.Terminal.Attachmate
     internal class VirtualTerminalProxy : ITerminalProxy, ITerminalActions, IDisposable
     {
         private global::Attachmate.Reflection.Emulation.OpenSystems.ITerminal reflectionTerminal = null;
-        private Timer poolingTimer = null;
+        private Timer pollingTimer = null;
         private int lastCursorRow = 0;
         private int lastCursorColumn = 0;
         private string lastScreenText = null;
@@ -27,13 +27,13 @@ namespace UiPath.Terminal.Attachmate
         internal VirtualTerminalProxy(global::Attachmate.Reflection.Emulation.OpenSystems.ITerminal reflectionTerminal)
         {
             this.reflectionTerminal = reflectionTerminal;
-            poolingTimer = new Timer();
+            pollingTimer = new Timer();
             // Polls every 500 ms, and AutoReset keeps it repeating. Elapsed runs on a thread-pool
             // thread, so CursorChanged and ScreenChanged are raised off the caller's thread.
-            poolingTimer.Interval = 500;
-            poolingTimer.Enabled = true;
-            poolingTimer.AutoReset = true;
-            poolingTimer.Elapsed += TimerElapsed;
+            pollingTimer.Interval = 500;
+            pollingTimer.Enabled = true;
+            pollingTimer.AutoReset = true;
+            pollingTimer.Elapsed += TimerElapsed;
             // Polling stops on either Disconnected or Closed and starts again on Connected.
             reflectionTerminal.Disconnected += StopTimer;
             reflectionTerminal.Closed += StopTimer;
@@ -291,7 +291,7 @@ namespace UiPath.Terminal.Attachmate
         {
             // This can run twice, once for Disconnected and once for Closed. Stopping a stopped
             // timer and the null check keep repeat calls harmless.
-            try { poolingTimer?.Stop(); } catch { }
+            try { pollingTimer?.Stop(); } catch { }
         }
 
         private void StartTimer(Object sender, ConnectionEventArgs args)
@@ -299,7 +299,7 @@ namespace UiPath.Terminal.Attachmate
             // After starting the timer, ScreenChanged is raised immediately so listeners refresh
             // without waiting for the first poll. Exceptions are swallowed because this runs
             // inside the terminal's event.
-            try { poolingTimer.Start(); ScreenChanged?.Invoke(this, EventArgs.Empty); } catch { }
+            try { pollingTimer.Start(); ScreenChanged?.Invoke(this, EventArgs.Empty); } catch { }
         }
 
         /// <summary>
@@ -377,8 +377,8 @@ namespace UiPath.Terminal.Attachmate
             reflectionTerminal.Closed -= StopTimer;
             reflectionTerminal.Connected -= StartTimer;
             reflectionTerminal.Screen.KeysSent -= RaiseKeySent;
-            poolingTimer?.Dispose();
-            poolingTimer = null;
+            pollingTimer?.Dispose();
+            pollingTimer = null;
         }
     }
 }
