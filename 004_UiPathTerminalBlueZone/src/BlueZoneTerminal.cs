@@ -49,7 +49,7 @@ namespace UiPath.Terminal.BlueZone
         #endregion
 
         #region class variables
-        static readonly string COM__OBJECT_DLL = "bzwhll.dll";
+        static readonly string COM_OBJECT_DLL = "bzwhll.dll";
 
         static readonly string EHLL_IMPL_DLL = "ehlapi32.dll";
 
@@ -141,7 +141,7 @@ namespace UiPath.Terminal.BlueZone
             using var currentProcess = Process.GetCurrentProcess();
             foreach (ProcessModule module in currentProcess.Modules)
             {
-                if (module.ModuleName.Equals(COM__OBJECT_DLL, StringComparison.InvariantCultureIgnoreCase))
+                if (module.ModuleName.Equals(COM_OBJECT_DLL, StringComparison.InvariantCultureIgnoreCase))
                 {
                     result = Path.Combine(Path.GetDirectoryName(module.FileName), EHLL_IMPL_DLL);
 
@@ -153,7 +153,7 @@ namespace UiPath.Terminal.BlueZone
         }
         #endregion
 
-        #region ITerminalClient impelmentation
+        #region ITerminalClient implementation
         public bool Connected
         {
             get
@@ -375,12 +375,12 @@ namespace UiPath.Terminal.BlueZone
                 else
                 {
                     dynamic blueZoneScreenField = this._terminal.Field();
-                    int pos = blueZoneScreenField.First();
+                    int walkResult = blueZoneScreenField.First();
 
                     List<TerminalField> parsedFields = new List<TerminalField>();
                     // Field().First() and Next() return 0 while a field was found, so the loop
                     // walks fields until either call reports anything else.
-                    while (pos == 0)
+                    while (walkResult == 0)
                     {
                         // Zero-length fields are skipped but still advance the walk, so they never
                         // reach ConvertField.
@@ -403,7 +403,7 @@ namespace UiPath.Terminal.BlueZone
                             parsedFields.Add(crtField);
                         }
                         
-                        pos = blueZoneScreenField.Next();
+                        walkResult = blueZoneScreenField.Next();
                     }
 
                     result.Fields = parsedFields.ToArray();                    
@@ -562,7 +562,7 @@ namespace UiPath.Terminal.BlueZone
 
         #endregion
 
-        #region From one extension
+        #region Notifications
         void _terminal_Closed(object sender, EventArgs e)
         {
             ConnectionChanged?.Invoke(sender, new ConnectionChangedEventArgs(ConnectionStatus.Closed, TerminalResultCode.Success));
