@@ -199,17 +199,17 @@ namespace UiPath.Terminal.AttachmateExtra
 
         public ScreenData GetScreen()
         {
-            ScreenData _screenData = new ScreenData();
+            ScreenData screenData = new ScreenData();
 
             try
             {
-                TerminalField _terminalField = null;
+                TerminalField terminalField = null;
 
-                System.Collections.Generic.List<TerminalField> _terminalFieldList = new System.Collections.Generic.List<TerminalField>();
+                System.Collections.Generic.List<TerminalField> terminalFieldList = new System.Collections.Generic.List<TerminalField>();
 
-                short _lastAttr = -1;
-                short _attr = -1;
-                bool _startNewField = false;
+                short lastAttr = -1;
+                short attr = -1;
+                bool startNewField = false;
 
                 for (short row = 1; row <= _screen.Rows; row++)
                 {
@@ -220,69 +220,69 @@ namespace UiPath.Terminal.AttachmateExtra
                         // Scan in row-major order. The attribute carries over from one row to the
                         // next, so a field can run across a line end. In that case ColEnd can be
                         // less than ColStart.
-                        _attr = _screen.FieldAttribute(row, col);
+                        attr = _screen.FieldAttribute(row, col);
 
                         // The cell where the attribute changes belongs to no field. A field begins
                         // only at the next cell that repeats the new attribute.
-                        if (_attr != _lastAttr)
+                        if (attr != lastAttr)
                         {
-                            _startNewField = true;
+                            startNewField = true;
                         }
                         else
                         {
-                            if (_startNewField)
+                            if (startNewField)
                             {
-                                _terminalField = new TerminalField
+                                terminalField = new TerminalField
                                 {
                                     RowStart = row,
                                     RowEnd = row,
                                     ColStart = col,
                                     ColEnd = col,
                                     Length = 1,
-                                    Protected = (_attr & 0x20) > 0, // hardcoded check for protected attr   
+                                    Protected = (attr & 0x20) > 0, // hardcoded check for protected attr   
                                     ForegroundColor = Color.Lime.ToArgb(), // needed for js parsing, but not accurate
                                 };
 
-                                _terminalFieldList.Add(_terminalField);
+                                terminalFieldList.Add(terminalField);
 
-                                _startNewField = false;
+                                startNewField = false;
                             }
                             else // same field > update position/add to length
                             {
-                                _terminalField.RowEnd = row;
-                                _terminalField.ColEnd = col;
+                                terminalField.RowEnd = row;
+                                terminalField.ColEnd = col;
 
-                                _terminalField.Length++;
+                                terminalField.Length++;
                             }
                         }
 
-                        _lastAttr = _attr;
+                        lastAttr = attr;
 
                     }
                 }
 
-                foreach (var field in _terminalFieldList)
+                foreach (var field in terminalFieldList)
                 {
                     // Length counts cells in scan order, so for a field that wraps, this read
                     // continues onto the following row.
                     field.Text = _screen.GetString(field.RowStart, field.ColStart, field.Length);
                 }
 
-                _screenData.Fields = _terminalFieldList.ToArray();
+                screenData.Fields = terminalFieldList.ToArray();
 
                 // The whole screen is read as one block with wrapping off.
-                _screenData.RawText = _screen.GetStringEx(1, 1, (short)_screen.Rows, (short)_screen.Cols, ATM_AREA.ATM_AREA_BLOCK, ATM_WRAP.ATM_WRAP_OFF, 0, 0);
-                _screenData.Cursor = new CursorPosition(_screen.Row, _screen.Col);
-                _screenData.Size = new ScreenSize(_screen.Rows, _screen.Cols);
+                screenData.RawText = _screen.GetStringEx(1, 1, (short)_screen.Rows, (short)_screen.Cols, ATM_AREA.ATM_AREA_BLOCK, ATM_WRAP.ATM_WRAP_OFF, 0, 0);
+                screenData.Cursor = new CursorPosition(_screen.Row, _screen.Col);
+                screenData.Size = new ScreenSize(_screen.Rows, _screen.Cols);
 
-                _screenData.Error = TerminalResultCode.Success;
+                screenData.Error = TerminalResultCode.Success;
             }
             catch (Exception ex)
             {
                 Log.Instance.Error("GetScreen error: {0}", ex.ToString());
             }
 
-            return _screenData;
+            return screenData;
         }
 
         public TerminalResultCode MoveCursor(int row, int column)
