@@ -56,7 +56,7 @@ namespace UiPath.Terminal.IBM
         public IBMTerminal()
         {
             StaWorkingThread = StaThread.Create();
-            StaWorkingThread.Start(3000);
+            StaWorkingThread.Start();
         }
 
         private TerminalResultCode InitializeEhll()
@@ -108,7 +108,6 @@ namespace UiPath.Terminal.IBM
 
         private string GetEhllImplDll()
         {
-            string path = EHLL_IMPL_DLL;
             // The EHLL library already loaded in this process is preferred, so the bridge binds to
             // that exact file; if none is loaded the bare file name is returned and resolved by
             // the normal DLL search.
@@ -117,24 +116,24 @@ namespace UiPath.Terminal.IBM
                 if (module.ModuleName.Equals(EHLL_IMPL_DLL, StringComparison.InvariantCultureIgnoreCase))
                     return module.FileName;
             }
-            return path;
+            return EHLL_IMPL_DLL;
         }
 
         private void StartPcomm(string profile, bool showTerminal)
         {
-            System.Text.StringBuilder str = new System.Text.StringBuilder();
+            System.Text.StringBuilder connectionString = new System.Text.StringBuilder();
             // A profile path containing spaces is wrapped in single quotes so the connection
             // string still parses it as one value.
             if (profile.Contains(" "))
-                str.AppendFormat("PROFILE='{0}' CONNNAME={1}", profile, SessionName);
+                connectionString.AppendFormat("PROFILE='{0}' CONNNAME={1}", profile, SessionName);
             else
-                str.AppendFormat("PROFILE={0} CONNNAME={1}", profile, SessionName);
+                connectionString.AppendFormat("PROFILE={0} CONNNAME={1}", profile, SessionName);
             // WINSTATE=HIDE starts the emulator window hidden when the caller does not want it
             // shown.
             if (!showTerminal)
-                str.Append(" WINSTATE=HIDE ");
-            UiPath.Terminal.Helpers.Log.Instance.Trace("Attempting to load pcomm using connection string : {0}", str);
-            IbmManager.StartConnection(str.ToString());
+                connectionString.Append(" WINSTATE=HIDE ");
+            UiPath.Terminal.Helpers.Log.Instance.Trace("Attempting to load pcomm using connection string : {0}", connectionString);
+            IbmManager.StartConnection(connectionString.ToString());
         }
 
         private TerminalResultCode InternalDisconnect()
