@@ -77,8 +77,6 @@ namespace UiPath.Terminal.View
             this.FontFamily = new FontFamily("Lucida Console, Consolas");
             this.FontSize = 16;
 
-            this.Background = Brushes.Black;
-
             ResetLayout();
             this.MouseDown += TerminalViewControl_MouseDown;
         }
@@ -135,7 +133,7 @@ namespace UiPath.Terminal.View
 
             var dc = visual.RenderOpen();
 
-            Brush pen = new SolidColorBrush(Colors.White);
+            Brush brush = new SolidColorBrush(Colors.White);
 
             // The cursor is an underline along the bottom edge of its cell. For example, row 3
             // with a cell height of 18 gives y = 54, and column 5 with a width of 10 spans x = 40
@@ -143,11 +141,11 @@ namespace UiPath.Terminal.View
             Point start = new Point((_cursorPosition.Column - 1) * _charCellSize.Width, _cursorPosition.Row * _charCellSize.Height);
             Point end = new Point(_cursorPosition.Column * _charCellSize.Width, _cursorPosition.Row * _charCellSize.Height);
 
-            dc.DrawLine(new Pen(pen, 3), start, end);
+            dc.DrawLine(new Pen(brush, 3), start, end);
 
             // The animation runs on the brush the line was drawn with, so the drawn line keeps
             // blinking without being redrawn.
-            pen.BeginAnimation(SolidColorBrush.ColorProperty, _cursorAnimation);
+            brush.BeginAnimation(SolidColorBrush.ColorProperty, _cursorAnimation);
             dc.Close();
 
             return visual;
