@@ -616,7 +616,7 @@ namespace UiPath.Terminal.Activities.Design
             // Dropping the label and neighbour hints leaves row and column as the only criteria,
             // so the step targets a fixed screen position.
             criteria.FollowedBy = criteria.LabeledBy = null;
-            criteria.Index = -1;    // Make it one based on row and column
+            criteria.Index = TerminalField.InvalidIndex;    // Make it one based on row and column
             var text = string.Empty;
 #pragma warning disable 4014
             Task.Run(() =>
@@ -644,7 +644,7 @@ namespace UiPath.Terminal.Activities.Design
             var criteria = SelectedTerminalField.Clone();
             var text = dialog.TextData;
             criteria.FollowedBy = criteria.LabeledBy = null;
-            criteria.Index = -1;    // Make it one based on row and column
+            criteria.Index = TerminalField.InvalidIndex;    // Make it one based on row and column
             Task.Run(() =>
             {
                 var activity = new Advanced.Activities.TerminalSetFieldAtPosition(criteria, text);
@@ -675,7 +675,7 @@ namespace UiPath.Terminal.Activities.Design
             var text = dialog.TextData;
             var criteria = this.SelectedTerminalField.Clone();
             criteria.FollowedBy = criteria.LabeledBy = null;
-            criteria.Index = -1;    // Make it one based on row and column
+            criteria.Index = TerminalField.InvalidIndex;    // Make it one based on row and column
             var activity = new Advanced.Activities.TerminalWaitTextAtPosition(criteria, text, false);
             RecordActivity(activity);
         }
@@ -703,7 +703,7 @@ namespace UiPath.Terminal.Activities.Design
                 ColStart = textPositionDialog.Position.Column,
             };
             criteria.FollowedBy = criteria.LabeledBy = null;
-            criteria.Index = -1;    // Make it one based on row and column
+            criteria.Index = TerminalField.InvalidIndex;    // Make it one based on row and column
             var length = textPositionDialog.Length;
             var text = string.Empty;
 #pragma warning disable 4014
@@ -742,8 +742,8 @@ namespace UiPath.Terminal.Activities.Design
                 rowEnd = this.SelectedTerminalField.RowEnd;
                 colEnd = this.SelectedTerminalField.ColEnd;
             }
-            GetScreenAreaDialog textPositionDialog = new GetScreenAreaDialog(rowStart, colStart, rowEnd, colEnd);
-            var result = textPositionDialog.ShowDialog();
+            GetScreenAreaDialog screenAreaDialog = new GetScreenAreaDialog(rowStart, colStart, rowEnd, colEnd);
+            var result = screenAreaDialog.ShowDialog();
             if (result == null || result == false)
             {
                 return;
@@ -753,13 +753,13 @@ namespace UiPath.Terminal.Activities.Design
             // prefilled selection or field.
             var criteria = new TerminalField
             {
-                RowStart = textPositionDialog.PositionStart.Row,
-                ColStart = textPositionDialog.PositionStart.Column,
-                RowEnd = textPositionDialog.PositionEnd.Row,
-                ColEnd = textPositionDialog.PositionEnd.Column,
+                RowStart = screenAreaDialog.PositionStart.Row,
+                ColStart = screenAreaDialog.PositionStart.Column,
+                RowEnd = screenAreaDialog.PositionEnd.Row,
+                ColEnd = screenAreaDialog.PositionEnd.Column,
             };
             criteria.FollowedBy = criteria.LabeledBy = null;
-            criteria.Index = -1;    // Make it one based on row and column
+            criteria.Index = TerminalField.InvalidIndex;    // Make it one based on row and column
             var text = string.Empty;
 #pragma warning disable 4014
             Task.Run(() =>
