@@ -413,13 +413,11 @@ namespace UiPath.Terminal.Attachmate
 
                         if (sessions != null)
                         {
-                            foreach (var s in sessions)
+                            foreach (var control in sessions)
                             {
                                 try
                                 {
-                                    ITerminalProxy session;
-
-                                    session = Assign(s);
+                                    ITerminalProxy session = Assign(control);
                                     // A control that is not a terminal gives a null session. The
                                     // exception this causes is caught and logged, and the search
                                     // moves on to the next view.
