@@ -914,7 +914,7 @@ namespace UiPath.Terminal
                     SetEmulationMode(TTermEmulationType.IBM5250);
                     TTermErrorHandling(_ttSession.PropSetValue("MapEnterToFieldPlus", false), "DisableMapEnterToFieldPlus");
                     TTermErrorHandling(_ttSession.PropSetValue("IBM 5250 Mode",
-                        connectionData.TerminalModel == 0 ? 62 : connectionData.TerminalModel),
+                        connectionData.TerminalModel == 0 ? (int)TerminalModes5250.IBM_5250_3477_FC : connectionData.TerminalModel),
                         "SetTerminalModel");
                     break;
                 case TerminalType.TerminalVT:
